@@ -1,0 +1,21 @@
+using Newtonsoft.Json;
+using System.Diagnostics;
+
+namespace Cef.Replay.Model
+{
+    /// <summary>
+    /// Text inserted into the page.
+    /// </summary>
+    [DebuggerDisplay("Text = {Text}")]
+    public class PasteTextCommand : RecordCommand
+    {
+        public string Text { get; set; }
+
+        protected override void SerializeJson(JsonWriter writer, JsonSerializer serializer)
+        {
+            base.SerializeJson(writer, serializer);
+            writer.WritePropertyName("Text");
+            serializer.Serialize(writer, Text);
+        }
+    }
+}
