@@ -121,7 +121,7 @@ namespace Cef.MyRecorder.Pipe.ComHelper
             {
                 return -1;
             }
-            if (!_pipeClient.Play(script: script, startCommandIndex: commandIndex, continueReplayFromIndex: continueReplayFromIndex, timeout: timeout * 1000))
+            if (!_pipeClient.Play(script: script, commandIndex: commandIndex, continueReplayFromIndex: continueReplayFromIndex, timeout: timeout * 1000))
             {
                 return _pipeClient.ErrorCode;
             }
@@ -152,7 +152,7 @@ namespace Cef.MyRecorder.Pipe.ComHelper
             var position = 0;
             // On failure this returns -1 rather than the client's error code, so a failed search
             // cannot be told apart from a missing client.
-            if (!_pipeClient.SearchImage(imageFilePath: imageFilePath, confidenceLevel: confidenceLevel, location: ref position, timeout: timeout * 1000))
+            if (!_pipeClient.SearchImage(imageFilePath: imageFilePath, confidenceLevel: confidenceLevel, count: out position, timeout: timeout * 1000))
             {
                 return -1;
             }
