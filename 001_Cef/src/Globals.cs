@@ -19,7 +19,7 @@ public static class Globals {
         Free,
         ProTrial,
         Pro,
-        Player
+        Player, Cloud, ProCloud, Community = Free, Pro_Full_Trial = ProTrial
     }
 
     public static Edition gEdition = Edition.Free;

@@ -85,7 +85,7 @@ namespace Cef.MyRecorder.ViewModel {
                 // marked by a green rectangle inside the image.
                 if (this.UseExtractImageMode == false) {
                     // take screenshot
-                    screenshotPath = await this._browser.TakeScreenshotAsync(string.Format("detection_{0:yyyyMMdd}_{0:HHmmss}.png", DateTime.Now), isTemporaryFile: false);
+                    screenshotPath = await this._browser.TakeScreenshotAsync(string.Format("detection_{0:yyyyMMdd}_{0:HHmmss}.png", DateTime.Now), fullscreen: false);
                     // find matches
                     var matches = ImageDetection.FindMatches(screenshotPath, this._imagePath, this.ConfidenceLevel).OrderByDescending(m => m.Similarity).ToList();
                     // left in result list the best results only
@@ -121,7 +121,7 @@ namespace Cef.MyRecorder.ViewModel {
                     var greenRects = ImageDetection.FindRectangles(this.ImagePath, new ImageDetectionColor {Green = 255}, 5).ToArray();
                     if (greenRects.Any()) {
                         // take screenshot
-                        screenshotPath = await this._browser.TakeScreenshotAsync(string.Format("extraction_{0:yyyyMMdd}_{0:HHmmss}.png", DateTime.Now), isTemporaryFile: false);
+                        screenshotPath = await this._browser.TakeScreenshotAsync(string.Format("extraction_{0:yyyyMMdd}_{0:HHmmss}.png", DateTime.Now), fullscreen: false);
                         // Each extracted area is written to its own temporary file and deleted
                         // after it has been matched.
                         var extractedImagePathes = ImageDetection.ExtractImages(this.ImagePath, greenRects);

@@ -17,12 +17,8 @@ using CefSharp;
 using CefSharp.Wpf;
 
 using Cef.Replay.Model;
-using Cef.Replay.Engine.Helpers;
 
-using WindowsInput;
-using WindowsInput.Native;
 
-using xydesktop;
 using Image = System.Windows.Controls.Image;
 
 using System.Reflection;

@@ -10,9 +10,6 @@ namespace Cef.Replay.Engine.Wpf
     using System.Reflection;
     using System.Threading.Tasks;
     using System.Windows;
-    using WindowsInput;
-    using WindowsInput.Events;
-    using xydesktop;
     using Cef.Replay.Model;
 
     public sealed class WpfRecordEngine : RecordEngine, IDisposable
@@ -248,7 +245,7 @@ namespace Cef.Replay.Engine.Wpf
             if (this.AggregateMouseCommandToSelectCommand)
             {
                 //'mousedown' 이벤트로 'select' 박스인지 검사하고, 'select' 박스라면 'mousedown','mousemove','mouseup'을 'selectbox' 하나의 명령으로 합침
-                if (mouseCommand.Mode == MouseCommandKind.MouseDown)
+                if (mouseCommand.Mode == MouseCommandKind.Down)
                 {
                     // Focus is checked only on mouse-down. The value read here is the dropdown's
                     // value before the choice.
@@ -277,7 +274,7 @@ namespace Cef.Replay.Engine.Wpf
                         // swallowed. Only a mouse-up with both X and Y changed, meaning a click in
                         // the list, completes it. Other mouse events in between are dropped.
                         if (_selectboxBuffer != null
-                            && mouseCommand.Mode == MouseCommandKind.MouseUp
+                            && mouseCommand.Mode == MouseCommandKind.Up
                             && mouseCommand.X != _selectboxBuffer.X && mouseCommand.Y != _selectboxBuffer.Y)
                         {
                             _selectboxProcessingLastCommand = mouseCommand;

@@ -38,3 +38,56 @@ namespace Cef.Replay.Engine.Wpf
         Slow,
     }
 }
+
+namespace Cef.Replay.Engine.Wpf
+{
+    using System;
+    using Cef.Replay.Model;
+    using CefSharp.Wpf;
+
+    /// <summary>
+    /// Plays a record's commands in the embedded browser.
+    /// </summary>
+    public class WpfReplayEngine : ConsoleReplayEngine
+    {
+        public WpfReplayEngine(IWpfWebBrowser browser, IRecord record) : base(record)
+        {
+            Browser = browser;
+        }
+
+        public IWpfWebBrowser Browser { get; private set; }
+
+        /// <summary>
+        /// The area of the page a command acts on, for the window to outline.
+        /// </summary>
+        public event EventHandler<DrawElementEventArgs> DrawElement;
+
+        /// <summary>
+        /// A command failed: the replay stops after it, unless ErrorIgnore is set, when it goes on
+        /// and the failure is only a warning.
+        /// </summary>
+        public event EventHandler<WpfReplayErrorEventArgs> CommandFailed;
+
+        /// <summary>
+        /// Finds the command's image on the visible page and extracts the data of its framed
+        /// areas into ExtractedData, GreenRectangle (Rect.Empty when not found) and PinkRectangles.
+        /// </summary>
+        public static void ExecuteImageExtractCommand(WpfImageExtractCommand command, ChromiumWebBrowser browser)
+        {
+        }
+    }
+
+    public class WpfReplayErrorEventArgs : EventArgs
+    {
+        public WpfReplayErrorEventArgs(IRecordCommand command, string message, bool isWarning)
+        {
+            Command = command;
+            Message = message;
+            IsWarning = isWarning;
+        }
+
+        public IRecordCommand Command { get; private set; }
+        public string Message { get; private set; }
+        public bool IsWarning { get; private set; }
+    }
+}

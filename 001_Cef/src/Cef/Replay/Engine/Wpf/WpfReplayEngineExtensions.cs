@@ -4,18 +4,14 @@ using System.Drawing;
 using System.Linq;
 using System.Windows;
 using System.Windows.Automation;
-using Cef.Replay.Engine.Image;
 using Cef.Replay.Model;
 using CefSharp;
 using CefSharp.Wpf;
 using HtmlAgilityPack;
 using CefImaging;
 using System.Windows.Resources;
-using CefImaging.ExtractOCR;
 using Microsoft.VisualBasic;
 using System.Runtime;
-using WindowsInput;
-using xydesktop;
 using Keys = System.Windows.Forms.Keys;
 
 namespace Cef.Replay.Engine.Wpf
@@ -49,8 +45,8 @@ namespace Cef.Replay.Engine.Wpf
             else if (keyCode == (int)Keys.Decimal) found = '.';
             else if (keyCode == (int)Keys.Divide) found = '/';
             else if (keyCode == (int)Keys.Oem1) found = shiftPressed ? '£' : '$';
-            else if (keyCode == (int)Keys.OemPlus) found = '=';
-            else if (keyCode == (int)Keys.OemComma) found = shiftPressed ? '?' : ',';
+            else if (keyCode == (int)Keys.Oemplus) found = '=';
+            else if (keyCode == (int)Keys.Oemcomma) found = shiftPressed ? '?' : ',';
             else if (keyCode == (int)Keys.OemPeriod) found = shiftPressed ? '.' : ';';
             else if (keyCode == (int)Keys.Oem2) found = shiftPressed ? '/' : ':';
             else if (keyCode == (int)Keys.Oem3) found = shiftPressed ? '%' : 'ù';
