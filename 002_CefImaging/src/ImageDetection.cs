@@ -74,8 +74,14 @@ namespace CefImaging
                     {
                         continue;
                     }
-                    // A frame has a hole: its inside is the area; a filled rectangle is its own.
-                    var area = hierarchy[i].Child >= 0 ? Cv2.BoundingRect(contours[hierarchy[i].Child]) : outer;
+                    // A frame has a hole: its inside is the area (the hole's contour runs on the
+                    // frame's inner pixels); a filled rectangle is its own area.
+                    var area = outer;
+                    if (hierarchy[i].Child >= 0)
+                    {
+                        var hole = Cv2.BoundingRect(contours[hierarchy[i].Child]);
+                        area = new Rect(hole.X + 1, hole.Y + 1, hole.Width - 2, hole.Height - 2);
+                    }
                     rects.Add(new ImageDetectionRect { X = area.X, Y = area.Y, Width = area.Width, Height = area.Height });
                 }
             }
