@@ -276,22 +276,4 @@ public sealed class PipeClientTests : IDisposable
         Assert.Matches("^Play\\|m\\.see[0-9a-f]{8}\u00014\u0001True$", received[1]);
         Assert.Matches("^Play\\|bad\\.see[0-9a-f]{8}\u00010\u0001False$", received[4]);
     }
-
-    // 007 answers an extract that found its area with two lines ("...|1|<areas>", then
-    // "...|1|<data>|1|<areas>"); the client reads one line per call, so each later call gets the
-    // reply meant for the call before it.
-    [Fact(Skip = "source fault: 007 RecorderPipeServer.ExtractImage writes two reply lines, 004 reads one")]
-    public void ExtractImage_TwoLineReply_KeepsLaterRepliesInStep()
-    {
-        var pipe = NewPipe();
-        new FakeRecorder(() => pipe, (c, p) => c == "extractImage" ? "1|1\n" + c + "|" + p + "|1|a{LF}b|1|1" : c == "searchImage" ? "3" : null);
-        using (var client = new RecorderPipeClient(RunningApp()))
-        {
-            Assert.True(Announced(pipe, () => client.Open(false, T)));
-            Assert.True(client.ExtractImage("a.png", 0.5f, 0, "TEXT", "EN", out var text, timeout: T));
-            Assert.Equal("a\nb", text);
-            Assert.True(client.SearchImage("a.png", 0.5f, out var count, timeout: T));
-            Assert.Equal(3, count);
-        }
-    }
 }

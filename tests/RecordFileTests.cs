@@ -157,7 +157,7 @@ public sealed class RecordFileTests : IDisposable
 
     // The recorder looks for drag-and-drop and search-area images beside the other images of the
     // archive, but ToCompressedFile packs only those of ImageCommand and MouseMoveCommand.
-    [Fact(Skip = "source fault: RecordExtensions.ToCompressedFile leaves DragDrop and LimitSearchArea images out")]
+    [Fact]
     public void CompressedFile_PacksDragDropAndSearchAreaImages()
     {
         var record = new Record { Commands = { new DragDropCommand { Image1 = Png("from.png"), Image2 = Png("to.png") }, new LimitSearchAreaCommand { Image = Png("area.png") } } };

@@ -119,7 +119,7 @@ public sealed class ReplayEngineTests : IDisposable
 
     // Stop resets the play index so the next Start begins at the first command. Fails: the timer
     // handler still counts the stopped command up after Stop, so the next Start begins at command 1.
-    [Fact(Skip = "source fault: ReplayEngine.HandleTimerElapsed increments the index after Stop reset it")]
+    [Fact]
     public void StopDuringACommand_NextStartBeginsAtTheFirstCommand()
     {
         _engine.OnPlaying = i => { if (i == 1 && _engine.Entries("stopped").Length == 0) _engine.Stop(); };

@@ -113,7 +113,8 @@ namespace Cef.Replay.Engine
                 _playIndex = _playCommands.Length;
                 Task.Delay(2000).Wait();
             }
-            else
+            // After a Stop during the command the index stays where Stop reset it.
+            else if (IsPlaying || IsPaused)
                 _playIndex++;
 
             // Null here means the end of the list; the timer stays off and Stop resets the index

@@ -529,8 +529,6 @@ namespace Cef.MyRecorder
                         });
 
 
-                        //Check Green Frame (Primary)
-                        if (countOfFoundAreas != 0) writer.WriteLine(command + '|' + commandParameter + '|' + 1 + '|' + countOfFoundAreas);
                         //Complete Extraction (everything extracted from Secondary)
                         if (extractCommand.ExtractedData.Any())
                         {

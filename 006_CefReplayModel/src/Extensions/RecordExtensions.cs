@@ -41,7 +41,7 @@ namespace Cef.Replay.Model.Extensions
                 DirectoryInfo di = Directory.CreateDirectory(outputPath);
                 di.Attributes |= FileAttributes.Hidden;
                 File.Move(filePath, Path.Combine(outputPath, jsonFile));
-                // Only ImageCommand and MouseMoveCommand images are copied. Images that no longer
+                // The images of every command that names one are copied. Images that no longer
                 // exist are silently skipped.
                 foreach (var image in record.Commands.OfType<ImageCommand>().Where(ic => !String.IsNullOrWhiteSpace(ic.Image)))
                 {
@@ -56,6 +56,15 @@ namespace Cef.Replay.Model.Extensions
                     if (File.Exists(image.Image))
                     {
                         File.Copy(image.Image, Path.Combine(outputPath, Path.GetFileName(image.Image)), true);
+                    }
+                }
+
+                foreach (var image in record.Commands.OfType<DragDropCommand>().SelectMany(dd => new[] { dd.Image1, dd.Image2 })
+                    .Concat(record.Commands.OfType<LimitSearchAreaCommand>().Select(ls => ls.Image)).Where(i => !String.IsNullOrWhiteSpace(i)))
+                {
+                    if (File.Exists(image))
+                    {
+                        File.Copy(image, Path.Combine(outputPath, Path.GetFileName(image)), true);
                     }
                 }
 
