@@ -1,3 +1,4 @@
+using Cef.Desktop.ViewModel;
 using System;
 using System.Windows;
 using System.Windows.Controls;
@@ -12,6 +13,13 @@ namespace Cef.Desktop.View
             this.InitializeComponent();
             this.Loaded += new RoutedEventHandler(DesktopRecorderWindow_Loaded);
             this.Closed += new EventHandler(DesktopRecorderWindow_Closed);
+
+            var recording = (ImageRecordingControlViewModel)this.desktopImageRecCtl.DataContext;
+            var confidence = (ConfidenceLevelControlViewModel)this.confidenceLvlCtl.DataContext;
+            // The reference image just captured is the one the check looks for on the screen.
+            recording.CommandAdded += (s, a) => confidence.ImagePath = a.Image;
+            recording.RecordingStopped += (s, a) => this.Close();
+            confidence.CloseRequested += (s, a) => this.Close();
         }
 
         void DesktopRecorderWindow_Closed(object sender, EventArgs e)

@@ -1,6 +1,5 @@
 using Cef.Desktop.ViewModel;
 using Cef.Replay.Model;
-using log4net;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
@@ -11,7 +10,6 @@ using System.Windows.Input;
 using Microsoft.Win32;
 using System;
 using System.Windows.Threading;
-using Cef.Desktop.Properties;
 using CefImaging;
 
 namespace Cef.Desktop.View
@@ -257,12 +255,8 @@ namespace Cef.Desktop.View
 
         #region CommandWindow
 
-        /// <summary>
-        /// Registered under the name "MainWindow", not "CommandWindow"; bindings and styles must
-        /// use that name.
-        /// </summary>
         public static readonly DependencyProperty CommandWindowProperty
-            = DependencyProperty.Register("MainWindow"
+            = DependencyProperty.Register(nameof(CommandWindow)
                 , typeof(Window)
                 , typeof(ImageRecordingControlView)
                 , new FrameworkPropertyMetadata(null));
@@ -283,6 +277,8 @@ namespace Cef.Desktop.View
                 {
                     value.LocationChanged += CommandWindow_LocationChanged;
                     value.SizeChanged += CommandWindow_SizeChanged;
+                    // The window's area is known from the start, not only after it first moves.
+                    CommandWindow_LocationChanged(value, EventArgs.Empty);
                 }
             }
         }

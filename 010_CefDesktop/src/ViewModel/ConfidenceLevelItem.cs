@@ -1,3 +1,5 @@
+using CefImaging;
+
 namespace Cef.Desktop.ViewModel
 {
     /// <summary>

@@ -1,0 +1,12 @@
+using System.Windows.Controls;
+
+namespace Cef.Desktop.View
+{
+    public partial class UserMovementControlView : UserControl
+    {
+        public UserMovementControlView()
+        {
+            InitializeComponent();
+        }
+    }
+}
