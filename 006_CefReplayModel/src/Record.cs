@@ -38,6 +38,8 @@ namespace Cef.Replay.Model
                     case "Mouse":
                         return new MouseCommand();
                     case "Image":
+                    case "WpfImage":
+                    case "WpfImageExtract":
                         return new ImageCommand();
                     case "ClickRelative":
                         return new ImageCommand();
@@ -46,8 +48,10 @@ namespace Cef.Replay.Model
                     case "Move":
                         return new MouseMoveCommand();
                     case "MoveRelative":
+                    case "WpfMouseMove":
                         return new MouseMoveCommand();
                     case "LimitSearchArea":
+                    case "WpfLimitSearchArea":
                         return new LimitSearchAreaCommand();
                     case "Navigate":
                         return new NavigateCommand();
@@ -64,6 +68,7 @@ namespace Cef.Replay.Model
                     case "Javascript":
                         return new JavascriptCommand();
                     case "DragDrop":
+                    case "WpfDragDrop":
                         return new DragDropCommand();
                     case "Wait":
                         return new WaitCommand();
