@@ -75,7 +75,7 @@ public static class Globals {
     public static string gCOL19 = "*NOT SET*"; //${!COL19}
     public static string gCOL20 = "*NOT SET*"; //${!COL20}
 
-    public static string FileUploaded;
+    public static string FileUploaded = "*NOT SET*";
 
     public static int DaysSinceInstall = 0;
 

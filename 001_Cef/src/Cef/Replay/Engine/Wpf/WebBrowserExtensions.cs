@@ -739,7 +739,7 @@ namespace Cef.Replay.Engine.Wpf
         public static void SimulateTypeChar(this IBrowserHost host, int charCode, bool uppercase = false)
         {
             if (host == null) return;
-            char typedChar = charCode.ToChar(false);
+            char typedChar = charCode.ToChar(uppercase);
             bool isChar = charCode.IsChar();
             if (isChar) 
             {
