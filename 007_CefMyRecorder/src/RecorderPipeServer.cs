@@ -1,4 +1,5 @@
 using Cef.Replay.Engine.Wpf;
+using CefImaging;
 using Cef.Replay.Model;
 using Cef.MyRecorder.Service;
 using Cef.MyRecorder.View;
@@ -330,7 +331,7 @@ namespace Cef.MyRecorder
                     if (string.IsNullOrWhiteSpace(typeTextCommand.Text)) continue;
                     typeTextCommand.Text = Regex.Replace(typeTextCommand.Text, "\\${" + variable.Key + "}", variable.Value, RegexOptions.IgnoreCase);
                 }
-                foreach (var imageCommand in recordToLoad.Commands.OfType<ImageCommand>().Where(ic => ic.Mode == ImageCommandKind.WaitImageAppear || ic.Mode == ImageCommandKind.ExtractImage))
+                foreach (var imageCommand in recordToLoad.Commands.OfType<ImageCommand>().Where(ic => ic.Mode == ImageCommandKind.Find || ic.Mode == ImageCommandKind.Extract))
                 {
                     if (string.IsNullOrWhiteSpace(imageCommand.Value)) continue;
                     imageCommand.Value = Regex.Replace(imageCommand.Value, "\\${" + variable.Key + "}", variable.Value, RegexOptions.IgnoreCase);
@@ -490,7 +491,7 @@ namespace Cef.MyRecorder
                     var imageFilePath = parameter.Length >= 1 ? parameter[0] : string.Empty;
                     var confidenceLevel = parameter.Length >= 2 ? float.Parse(parameter[1]) : 0.5f;
                     var offset = parameter.Length >= 3 ? Int32.Parse(parameter[2]) : 0;
-                    var imageExtractType = parameter.Length >= 4 ? (ImageExtractType)Enum.Parse(typeof(ImageExtractType), parameter[3]) : ImageExtractType.Body;
+                    var imageExtractType = parameter.Length >= 4 ? (ImageExtractType)Enum.Parse(typeof(ImageExtractType), parameter[3]) : ImageExtractType.TEXT;
                     var imageExtractLanguage = parameter.Length >= 5 ? parameter[4] : string.Empty;
 
                     //Check Image File

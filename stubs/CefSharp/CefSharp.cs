@@ -77,7 +77,7 @@ namespace CefSharp
         public int PercentComplete { get; set; }
     }
 
-    public interface IBeforeDownloadCallback
+    public interface IBeforeDownloadCallback : System.IDisposable
     {
         bool IsDisposed { get; }
         void Continue(string downloadPath, bool showDialog);

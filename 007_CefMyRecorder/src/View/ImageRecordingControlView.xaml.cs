@@ -1,7 +1,6 @@
 using CefSharp;
 using CefSharp.Wpf;
 using Cef.Replay.Model;
-using Cef.Replay.Enum.Pattern;
 using System;
 using System.Windows;
 using System.Windows.Controls;

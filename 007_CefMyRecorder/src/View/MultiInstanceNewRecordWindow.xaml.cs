@@ -1,7 +1,5 @@
 using CefSharp.Wpf;
 using Cef.Replay.Model;
-using Cef.MyRecorder.Common;
-using Cef.MyRecorder.Command;
 using MahApps.Metro.Controls;
 using System;
 using System.Windows;

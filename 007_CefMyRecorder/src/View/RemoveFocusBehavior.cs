@@ -11,9 +11,7 @@ using Keys = System.Windows.Forms.Keys;
 using System.Windows.Controls;
 using System.Windows.Interactivity;
 using Size = System.Windows.Size;
-using Cef.Replay.Extension;
 using Cef.Replay.Model;
-using Cef.Replay.Enum.Pattern;
 using Application = System.Windows.Application;
 
 namespace Cef.MyRecorder.View

@@ -24,6 +24,7 @@ namespace Cef.MyRecorder.View
         private BrowserTabKeyboardEventArgs _showHideShortcut;
         private SingleInstanceRecordViewModel vm;
         private bool _firstRun = false;
+        private WindowState? _stateBeforeReplay;
 
         public SingleInstanceRecordWindow()
         {
@@ -44,6 +45,26 @@ namespace Cef.MyRecorder.View
 
         private void HotkeyService_HotkeyExecuted(object sender, HotkeyMacro macro)
         {
+            if (macro == null) return;
+            var keys = ApplicationShortcutExtension.GetApplicationShortcutCommands(macro.Shortcut);
+            Dispatcher.Invoke(() =>
+            {
+                // The show/hide shortcut toggles the window; any other shortcut plays its macro.
+                if (_showHideShortcut != null && keys.KeyCode == _showHideShortcut.KeyCode && keys.ControlKey == _showHideShortcut.ControlKey
+                    && keys.ShiftKey == _showHideShortcut.ShiftKey && keys.AltKey == _showHideShortcut.AltKey)
+                {
+                    if (IsVisible) Hide();
+                    else
+                    {
+                        Show();
+                        Activate();
+                    }
+                }
+                else if (!string.IsNullOrWhiteSpace(macro.MacroName))
+                {
+                    (DataContext as SingleInstanceRecordViewModel)?.PlayMacro(macro.MacroName);
+                }
+            });
         }
 
         private void MetroWindow_Loaded(object sender, RoutedEventArgs e)
@@ -193,12 +214,21 @@ namespace Cef.MyRecorder.View
 
         private void Vm_ReplayStarted(object sender, EventArgs e)
         {
-
+            // With HideCommandWindowOnReplay the window is minimized while the replay runs.
+            if (ServiceLocator.ApplicationConfigurationService.HideCommandWindowOnReplay() && WindowState != WindowState.Minimized)
+            {
+                _stateBeforeReplay = WindowState;
+                WindowState = WindowState.Minimized;
+            }
         }
 
         private void Vm_ReplayStopped(object sender, EventArgs e)
         {
-
+            if (_stateBeforeReplay.HasValue)
+            {
+                WindowState = _stateBeforeReplay.Value;
+                _stateBeforeReplay = null;
+            }
         }
 
         private void Vm_RecordStarted(object sender, EventArgs e)

@@ -270,8 +270,17 @@ namespace Cef.MyRecorder.ViewModel
             }
         }
 
+        /// <summary>
+        /// Starts the recorder with Windows, through the user's Run key, or stops doing so.
+        /// </summary>
         private void SetAutoStart(bool autoStart)
         {
+            using (var key = Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\Run", true))
+            {
+                if (key == null) return;
+                if (autoStart) key.SetValue("Cef.MyRecorder", "\"" + System.Reflection.Assembly.GetExecutingAssembly().Location + "\"");
+                else key.DeleteValue("Cef.MyRecorder", false);
+            }
         }
 
         #region vars

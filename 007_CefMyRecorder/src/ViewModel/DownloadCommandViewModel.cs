@@ -43,7 +43,7 @@ namespace Cef.MyRecorder.ViewModel {
 
         public string File { get { return this.Command != null ? this.Command.File : string.Empty; } }
 
-        public DownloadCommandStoreFileMode StoreFile { get { return this.Command != null ? this.Command.StoreFile : DownloadCommandStoreFileMode.Auto; } }
+        public DownloadCommandStoreFileMode StoreFile { get { return this.Command != null ? this.Command.StoreFile : DownloadCommandStoreFileMode.Yes; } }
 
         public RelayCommand OpenDirectoryCommand {
             get;

@@ -44,10 +44,10 @@ namespace Cef.MyRecorder.ViewModel
 
         public ClickHowModes ClickHowMode
         {
-            get { return this.Command != null ? this.Command.ClickHowMode : ClickHowModes.LeftMouseButton; }
+            get { return this.Command != null ? this.Command.ClickHowMode : ClickHowModes.Normal; }
         }
 
-        public ImageCommandKind Mode { get { return this.Command != null ? this.Command.Mode : ImageCommandKind.Image; } }
+        public ImageCommandKind Mode { get { return this.Command != null ? this.Command.Mode : ImageCommandKind.None; } }
         public string Image { get { return this.Command != null ? this.Command.Image : string.Empty; } }
         public string TypedValue { get { return this.Command != null ? this.Command.Value : string.Empty; } }
 
@@ -114,10 +114,10 @@ namespace Cef.MyRecorder.ViewModel
         }
 
         /// <summary>
-        /// Always reports MouseMove so the shared row template can show this step. TypedValue shows
+        /// Always reports Move so the shared row template can show this step. TypedValue shows
         /// the move mode.
         /// </summary>
-        public ImageCommandKind Mode { get { return ImageCommandKind.MouseMove; } }
+        public ImageCommandKind Mode { get { return ImageCommandKind.Move; } }
         public string Image { get { return this.Command != null ? this.Command.Image : string.Empty; } }
         public string TypedValue { get { return this.Command.MoveMode.ToString(); } }
 

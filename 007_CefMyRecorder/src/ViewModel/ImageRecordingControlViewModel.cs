@@ -59,16 +59,12 @@ namespace Cef.MyRecorder.ViewModel
             StopRecordCommand = new RelayCommand(StopRecord);
 
             // The offered actions are every ImageCommandKind except the ones removed here.
-            // SimulateCommand still has cases for some removed kinds, such as Input and
-            // RigthClick.
+            // SimulateCommand still has cases for some removed kinds, such as Type and
+            // ClickRight.
             var allowedActions = Enum.GetValues(typeof(ImageCommandKind)).Cast<ImageCommandKind>().ToList();
-            allowedActions.Remove(ImageCommandKind.Undefined);
-            allowedActions.Remove(ImageCommandKind.Input);
-            allowedActions.Remove(ImageCommandKind.RigthClick);
-            allowedActions.Remove(ImageCommandKind.SearchInput);
-            allowedActions.Remove(ImageCommandKind.SearchOption);
-            allowedActions.Remove(ImageCommandKind.ImageScrollX);
-            allowedActions.Remove(ImageCommandKind.Dragin);
+            allowedActions.Remove(ImageCommandKind.None);
+            allowedActions.Remove(ImageCommandKind.Type);
+            allowedActions.Remove(ImageCommandKind.ClickRight);
             AllowedActions = new ObservableCollection<ImageCommandKind>(allowedActions);
             // Click is the initial action only while it stays in AllowedActions. If it is removed,
             // FirstOrDefault gives the enum's default value.
@@ -77,16 +73,16 @@ namespace Cef.MyRecorder.ViewModel
 
             var allowedBehaviors = Enum.GetValues(typeof(ClickHowModes)).Cast<ClickHowModes>().ToList();
             ClickBehaviorModes = new ObservableCollection<ClickHowModes>(allowedBehaviors);
-            SelectedBehavior = ClickBehaviorModes.FirstOrDefault(aa => aa == ClickHowModes.Click);
+            SelectedBehavior = ClickBehaviorModes.FirstOrDefault(aa => aa == ClickHowModes.Normal);
 
 
             var allowedMouseActions = Enum.GetValues(typeof(MoveModes)).Cast<MoveModes>().ToList();
             MoveModes = new ObservableCollection<MoveModes>(allowedMouseActions);
-            SelectedMoveMode = MoveModes.FirstOrDefault(aa => aa == Cef.Replay.Model.MoveModes.OnlyDown);
+            SelectedMoveMode = MoveModes.FirstOrDefault(aa => aa == Cef.Replay.Model.MoveModes.Down);
 
             var allowedImageFindActions = Enum.GetValues(typeof(FindModes)).Cast<FindModes>().ToList();
             FindImageModes = new ObservableCollection<FindModes>(allowedImageFindActions);
-            SelectedFindMode = FindImageModes.FirstOrDefault(aa => aa == FindModes.FindImage);
+            SelectedFindMode = FindImageModes.FirstOrDefault(aa => aa == FindModes.WaitForAppear);
 
 
             var allowedKeyboardKeys = Enum.GetValues(typeof(KeyboardKeys)).Cast<KeyboardKeys>().ToList();
@@ -238,33 +234,33 @@ namespace Cef.MyRecorder.ViewModel
                 case ImageCommandKind.Click:
                     switch (SelectedBehavior)
                     {
-                        case ClickHowModes.ClickCTRL: 
+                        case ClickHowModes.Ctrl_Click: 
                             browserHost.SimulateMouseClickCTRL(cx, cy, MouseButtonType.Left);
                             break;
-                        case ClickHowModes.Dobleclick:
+                        case ClickHowModes.Double_Click:
                             browserHost.SimulateMouseDoubleClick(cx, cy, MouseButtonType.Left);
                             break;
-                        case ClickHowModes.Click:
+                        case ClickHowModes.Normal:
                             browserHost.SimulateMouseClick(cx, cy, MouseButtonType.Left);
                             break;
-                        case ClickHowModes.RigthClick:
+                        case ClickHowModes.Right_Click:
                             browserHost.SimulateMouseClick(cx, cy, MouseButtonType.Right);
                             break;
-                        case ClickHowModes.ClickSHIFT:
+                        case ClickHowModes.Shift_Click:
                             browserHost.SimulateMouseClickSHIFT(cx, cy, MouseButtonType.Left);
                             break;
                         default:
                             break;
                     }
                    break;
-                case ImageCommandKind.RigthClick:
+                case ImageCommandKind.ClickRight:
                    browserHost.SimulateMouseClick(cx, cy, MouseButtonType.Right);
                     break;
-                case ImageCommandKind.Input: 
-                case ImageCommandKind.ClickInput:
+                case ImageCommandKind.Type: 
+                case ImageCommandKind.TypeAndImage:
                     // Input reaches this point only through the shared case label. ClickInput
                     // first clicks the centre, then types.
-                    if (SelectedAction == ImageCommandKind.ClickInput)
+                    if (SelectedAction == ImageCommandKind.TypeAndImage)
                     {
                         browserHost.SimulateMouseClick(cx, cy, MouseButtonType.Left);
                     }
@@ -281,15 +277,15 @@ namespace Cef.MyRecorder.ViewModel
                 case ImageCommandKind.Move:
                     switch (SelectedMoveMode)
                     {
-                        case Cef.Replay.Model.MoveModes.OnlyDown:
+                        case Cef.Replay.Model.MoveModes.Down:
                             browserHost.SimulateMouseDown(cx, cy, MouseButtonType.Left);
                             break;
-                        case Cef.Replay.Model.MoveModes.OnlyMove: 
+                        case Cef.Replay.Model.MoveModes.Over: 
                             browserHost.SimulateMouseMove(cx, cy);
                             break;
-                        case Cef.Replay.Model.MoveModes.DownMoveUp:
+                        case Cef.Replay.Model.MoveModes.Up:
                             // This mode moves and then releases the left button, with no press of
-                            // its own. OnlyDown is the mode that presses.
+                            // its own. Down is the mode that presses.
                             browserHost.SimulateMouseMove(cx, cy);
                             browserHost.SimulateMouseUp(cx, cy, MouseButtonType.Left);
                             break;
@@ -300,7 +296,7 @@ namespace Cef.MyRecorder.ViewModel
         
         #region Commands
 
-        private bool CanAdd() { return SelectedAction != ImageCommandKind.Undefined; }
+        private bool CanAdd() { return SelectedAction != ImageCommandKind.None; }
         public RelayCommand AddCommand { get; private set; }
         /// <summary>
         /// async void: exceptions thrown after the await are not observed by the caller.
@@ -315,7 +311,7 @@ namespace Cef.MyRecorder.ViewModel
             string screenshotPath = await TakeImageAndCropAsync();
 
             string value = "";
-            // The step value depends on the action. Click, Scroll, SearchImage and Move store the
+            // The step value depends on the action. Click, Scroll, Find and Move store the
             // mode name. Other actions store the typed text, and blank text becomes null.
             switch (this.SelectedAction)
             {
@@ -325,7 +321,7 @@ namespace Cef.MyRecorder.ViewModel
                 case ImageCommandKind.Scroll:
                     value = this.SelectedScrollAction;
                     break;
-                case ImageCommandKind.SearchImage:
+                case ImageCommandKind.Find:
                     value = SelectedFindMode.ToString();
                     break;
                 case ImageCommandKind.Move:
@@ -368,7 +364,7 @@ namespace Cef.MyRecorder.ViewModel
         /// </summary>
         public async void AddKey()
         {
-            // The gate is CanAdd (action not Undefined), not CanAddKey.
+            // The gate is CanAdd (action not None), not CanAddKey.
             if (!CanAdd())
                 return;
                         

@@ -21,7 +21,7 @@ namespace Cef.MyRecorder.ViewModel
 				// only if the list is later emptied.
 				return GroupedCommands.Any()
 						   ? GroupedCommands[0].Mode
-						   : MouseCommandKind.Undefined;
+						   : MouseCommandKind.None;
 			}
 		}
 

@@ -13,7 +13,7 @@ namespace Cef.MyRecorder.ViewModel
 
 		public MouseCommandKind Mode
 		{
-			get { return Command != null ? Command.Mode : MouseCommandKind.Undefined; }
+			get { return Command != null ? Command.Mode : MouseCommandKind.None; }
 		}
 
 		public int? X

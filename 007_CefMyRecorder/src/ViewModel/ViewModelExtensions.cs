@@ -41,7 +41,7 @@ namespace Cef.MyRecorder.ViewModel
             if (command is MouseCommand)
             {
                 // Wheel events share MouseCommand but get their own view model.
-                if ((command as MouseCommand).Mode == MouseCommandKind.MouseWheel)
+                if ((command as MouseCommand).Mode == MouseCommandKind.Wheel)
                 {
                     return new MouseWheelCommandViewModel(command as MouseCommand);
                 }

@@ -1,7 +1,7 @@
 namespace Cef.MyRecorder.ViewModel
 {
     using GalaSoft.MvvmLight.Ioc;
-    using Microsoft.Practices.ServiceLocation;
+    using CommonServiceLocator;
     using Cef.Replay.Model;
 
     /// <summary>
