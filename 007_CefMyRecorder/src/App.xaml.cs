@@ -44,8 +44,9 @@ namespace Cef.MyRecorder
 
         protected override void OnExit(ExitEventArgs e)
         {
-            _pipeServer?.Dispose();
+            // A replay still running is stopped first, so a waiting script hears of it.
             ViewModelLocator.Cleanup();
+            _pipeServer?.Dispose();
             base.OnExit(e);
         }
     }
