@@ -11,6 +11,7 @@ using Microsoft.Win32;
 using System;
 using System.Windows.Threading;
 using CefImaging;
+using Cef.MyRecorder.View;
 
 namespace Cef.Desktop.View
 {
