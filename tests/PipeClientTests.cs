@@ -166,7 +166,8 @@ public sealed class PipeClientTests : IDisposable
                 case "Play": return "1|OK";
                 case "searchImage": return "3";
                 case "extractImage": return "1|a{LF}b|1|0";
-                case "getExtractImageData": return "1|c{LF}d";
+                // As RecorderPipeServer writes it: each item ends in [DATA], line breaks are [NEWLINE].
+                case "getExtractImageData": return "1|c[NEWLINE]d[DATA]e[DATA]";
                 default: return null;
             }
         });
@@ -185,7 +186,7 @@ public sealed class PipeClientTests : IDisposable
             Assert.Equal(3, count);
             Assert.True(client.ExtractImage("a.png", 0.5f, 1, "TEXT", "EN", out var text, timeout: T));
             Assert.Equal("a\nb", text);
-            Assert.Equal("c\nd", client.GetExtractImageData(timeout: T));
+            Assert.Equal("c[NEWLINE]d[DATA]e[DATA]", client.GetExtractImageData(timeout: T));
             Assert.True(client.Close(timeout: T));
 
             Assert.Empty(client.OpenedInstanceIds);
@@ -244,17 +245,19 @@ public sealed class PipeClientTests : IDisposable
     }
 
     // Both COM helpers pass the calls through to the client: 1 for success, the count for
-    // searchImage, the pieces of the extracted text, the client's code for a failed play.
+    // searchImage (each call its own, though the request repeats), the pieces of the extracted
+    // text, the client's code for a failed play.
     [Theory]
     [InlineData(false)]
     [InlineData(true)]
     public void ComHelper_PassesCallsThroughAnAttachedRecorder(bool browserHelper)
     {
         var pipe = NewPipe();
+        var found = 2;
         var recorder = new FakeRecorder(() => pipe, (command, parameter) =>
         {
             if (command == "Play") return parameter.StartsWith("bad") ? "-201|Unable to find a match for image" : "1|OK";
-            if (command == "searchImage") return "3";
+            if (command == "searchImage") return (++found).ToString();
             if (command == "extractImage") return "1|x[DATA]y|1|1";
             return null;
         });
@@ -265,6 +268,7 @@ public sealed class PipeClientTests : IDisposable
         Assert.Equal(223002, helper.getAPIVersion());
         Assert.Equal(1, helper.playCommand("m.see", 4, true, 5));
         Assert.Equal(3, helper.searchImage("a.png", 0.7f, 5));
+        Assert.Equal(4, helper.searchImage("a.png", 0.7f, 5));
         var result = new StringBuilder("<");
         Assert.Equal(2, helper.extractImage("a.png", 0.7f, 0, "TEXT", "EN", ref result, 5));
         Assert.Equal("<x[DATA]y", result.ToString());
@@ -274,6 +278,6 @@ public sealed class PipeClientTests : IDisposable
 
         var received = recorder.Received();
         Assert.Matches("^Play\\|m\\.see[0-9a-f]{8}\u00014\u0001True$", received[1]);
-        Assert.Matches("^Play\\|bad\\.see[0-9a-f]{8}\u00010\u0001False$", received[4]);
+        Assert.Matches("^Play\\|bad\\.see[0-9a-f]{8}\u00010\u0001False$", received[5]);
     }
 }

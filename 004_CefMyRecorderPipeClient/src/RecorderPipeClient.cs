@@ -238,8 +238,9 @@ namespace Cef.MyRecorder.Pipe.Client
                                         // A reply is always dequeued and recorded, even an empty
                                         // one, so waiting callers are released. With a single
                                         // consumer, this removes the request that was peeked.
+                                        // It replaces the reply of an earlier equal request.
                                         context.Requests.TryDequeue(out found);
-                                        context.Responses.TryAdd(found, dataReceivedStr);
+                                        context.Responses[found] = dataReceivedStr;
                                     }
                                 }
                             }
