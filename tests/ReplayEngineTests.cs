@@ -114,11 +114,12 @@ public sealed class ReplayEngineTests : IDisposable
         _engine.WaitStopped();
 
         Assert.InRange(watch.ElapsedMilliseconds, 295, 2000);
+        Assert.Equal("0,1,2,3,4", _engine.Played);
         Assert.Equal(new[] { "act:0", "act:1", "act:2", "act:3" }, _engine.Entries("act:"));
     }
 
-    // Stop resets the play index so the next Start begins at the first command. Fails: the timer
-    // handler still counts the stopped command up after Stop, so the next Start begins at command 1.
+    // Stop resets the play index so the next Start begins at the first command, though the
+    // stopped command's handler ends after Stop.
     [Fact]
     public void StopDuringACommand_NextStartBeginsAtTheFirstCommand()
     {

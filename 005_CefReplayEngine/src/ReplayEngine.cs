@@ -51,8 +51,8 @@ namespace Cef.Replay.Engine
             if (_playTimer == null)
             {
                 // One millisecond first interval, so the first command starts almost at once after
-                // Start.
-                _playTimer = new Timer(1);
+                // Start. It fires once per start: the handler starts it again for the next command.
+                _playTimer = new Timer(1) { AutoReset = false };
                 _playTimer.Elapsed += HandleTimerElapsed;
             }
         }
