@@ -3,13 +3,14 @@ using System.Windows;
 using Cef.MyRecorder.Service;
 using Cef.MyRecorder.View;
 using Cef.MyRecorder.ViewModel;
+using CefSharp.Wpf;
 
 namespace Cef.MyRecorder
 {
     /// <summary>
     /// Starts the recorder: services, working folders and startup settings, then the main window.
-    /// Started as "-p &lt;pipe&gt; [cmdline]" (by the scripting API client) it also serves the
-    /// scripting API on that pipe until it exits.
+    /// It serves the scripting API until it exits: on the pipe given as "-p &lt;pipe&gt; [cmdline]"
+    /// (by the scripting API client), else on a pipe of its own.
     /// </summary>
     public partial class App : Application
     {
@@ -30,11 +31,17 @@ namespace Cef.MyRecorder
             var startupPageUrl = configuration.GetStartupPageUrl();
             configuration.GetDownloadDirectory();
 
+            // Without -p the server makes its own pipe name, which a script attaches to.
             var pipeIndex = Array.IndexOf(e.Args, "-p");
-            if (pipeIndex >= 0 && pipeIndex + 1 < e.Args.Length)
-            {
-                _pipeServer = new RecorderPipeServer(e.Args[pipeIndex + 1]);
-            }
+            _pipeServer = new RecorderPipeServer(pipeIndex >= 0 && pipeIndex + 1 < e.Args.Length ? e.Args[pipeIndex + 1] : null);
+
+            // The browser engine starts with the saved proxy and user agent, before the first browser.
+            var settings = new CefSettings();
+            if (configuration.GetSetting("UseStandardUserAgent").ToLower() != "true")
+                settings.UserAgent = configuration.GetSetting("UserAgent");
+            if (configuration.GetSetting("UseNoProxy").ToLower() != "true")
+                settings.CefCommandLineArgs.Add("proxy-server", configuration.GetSetting("ProxyIP") + ":" + configuration.GetSetting("ProxyPort"));
+            CefSharp.Cef.Initialize(settings);
 
             var window = new SingleInstanceRecordWindow();
             MainWindow = window;

@@ -2,6 +2,7 @@
 // ContentControl whose Content is an empty Image. It keeps the address it is given and the
 // handlers set on it; scripts are answered as not run.
 using System;
+using System.Collections.Generic;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
@@ -13,6 +14,15 @@ namespace CefSharp.Wpf
         public IntPtr Buffer { get; set; }
         public int Width { get; set; }
         public int Height { get; set; }
+    }
+
+    /// <summary>
+    /// The engine's start settings: Cef.Initialize takes them and does nothing with them.
+    /// </summary>
+    public class CefSettings
+    {
+        public string UserAgent { get; set; }
+        public IDictionary<string, string> CefCommandLineArgs { get; } = new Dictionary<string, string>();
     }
 
     public interface IWpfWebBrowser : IWebBrowser
@@ -65,15 +75,19 @@ namespace CefSharp.Wpf
         }
 
         /// <summary>
-        /// The browser and its host: input sent to it reaches no page.
+        /// The browser, its host and request context: input sent to it reaches no page, and
+        /// preferences are taken and kept nowhere.
         /// </summary>
-        private sealed class Host : IBrowser, IBrowserHost
+        private sealed class Host : IBrowser, IBrowserHost, IRequestContext
         {
             public IBrowserHost GetHost() { return this; }
+            public IRequestContext RequestContext { get { return this; } }
+            public bool SetPreference(string name, object value, out string error) { error = null; return true; }
             public void SendMouseClickEvent(int x, int y, MouseButtonType mouseButtonType, bool mouseUp, int clickCount, CefEventFlags modifiers) { }
             public void SendMouseMoveEvent(int x, int y, bool mouseLeave, CefEventFlags modifiers) { }
             public void SendMouseWheelEvent(int x, int y, int deltaX, int deltaY, CefEventFlags modifiers) { }
             public void SendKeyEvent(int message, int wParam, int lParam) { }
+            public void SendKeyEvent(KeyEvent keyEvent) { }
         }
     }
 }

@@ -14,6 +14,15 @@ namespace CefSharp
 
     public enum KeyType { RawKeyDown, KeyDown, KeyUp, Char }
 
+    public enum KeyEventType { RawKeyDown, KeyDown, KeyUp, Char }
+
+    public struct KeyEvent
+    {
+        public KeyEventType Type { get; set; }
+        public int WindowsKeyCode { get; set; }
+        public CefEventFlags Modifiers { get; set; }
+    }
+
     public enum CefJsDialogType { Alert, Confirm, Prompt }
 
     public enum CefFileDialogMode { Open, OpenMultiple, OpenFolder, Save }
@@ -31,12 +40,42 @@ namespace CefSharp
         public string Message { get; set; }
     }
 
+    /// <summary>
+    /// The engine's start and global services: settings are taken and kept nowhere, cookies are
+    /// none to delete, and its UI thread is the thread pool.
+    /// </summary>
+    public static class Cef
+    {
+        public static TaskFactory UIThreadTaskFactory { get; } = new TaskFactory();
+
+        public static bool Initialize(CefSharp.Wpf.CefSettings settings) { return true; }
+
+        public static ICookieManager GetGlobalCookieManager() { return new CookieManager(); }
+
+        private sealed class CookieManager : ICookieManager
+        {
+            public bool DeleteCookies(string url, string name) { return true; }
+        }
+    }
+
+    public interface ICookieManager
+    {
+        bool DeleteCookies(string url, string name);
+    }
+
+    public interface IRequestContext
+    {
+        bool SetPreference(string name, object value, out string error);
+    }
+
     public interface IBrowserHost
     {
+        IRequestContext RequestContext { get; }
         void SendMouseClickEvent(int x, int y, MouseButtonType mouseButtonType, bool mouseUp, int clickCount, CefEventFlags modifiers);
         void SendMouseMoveEvent(int x, int y, bool mouseLeave, CefEventFlags modifiers);
         void SendMouseWheelEvent(int x, int y, int deltaX, int deltaY, CefEventFlags modifiers);
         void SendKeyEvent(int message, int wParam, int lParam);
+        void SendKeyEvent(KeyEvent keyEvent);
     }
 
     public interface IBrowser

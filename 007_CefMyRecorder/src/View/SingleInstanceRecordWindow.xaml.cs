@@ -24,7 +24,7 @@ namespace Cef.MyRecorder.View
         private BrowserTabKeyboardEventArgs _showHideShortcut;
         private SingleInstanceRecordViewModel vm;
         private bool _firstRun = false;
-        private WindowState? _stateBeforeReplay;
+        private bool _paneHiddenForReplay;
 
         public SingleInstanceRecordWindow()
         {
@@ -214,20 +214,21 @@ namespace Cef.MyRecorder.View
 
         private void Vm_ReplayStarted(object sender, EventArgs e)
         {
-            // With HideCommandWindowOnReplay the window is minimized while the replay runs.
-            if (ServiceLocator.ApplicationConfigurationService.HideCommandWindowOnReplay() && WindowState != WindowState.Minimized)
+            // With HideCommandWindowOnReplay the command pane is collapsed while the replay runs;
+            // the browser stays shown, as a minimized one stops painting.
+            if (ServiceLocator.ApplicationConfigurationService.HideCommandWindowOnReplay() && commandPane.IsExpanded)
             {
-                _stateBeforeReplay = WindowState;
-                WindowState = WindowState.Minimized;
+                _paneHiddenForReplay = true;
+                commandPane.IsExpanded = false;
             }
         }
 
         private void Vm_ReplayStopped(object sender, EventArgs e)
         {
-            if (_stateBeforeReplay.HasValue)
+            if (_paneHiddenForReplay)
             {
-                WindowState = _stateBeforeReplay.Value;
-                _stateBeforeReplay = null;
+                commandPane.IsExpanded = true;
+                _paneHiddenForReplay = false;
             }
         }
 

@@ -272,7 +272,8 @@ namespace Cef.MyRecorder.ViewModel {
         public ImageCommand EditedCommand {
             get { return this._editedCommand; }
             // Loads the command's image and level, or resets to the defaults (empty path, 0.5)
-            // when null. Extract mode is used only for non-WPF image commands.
+            // when null. Extract mode is used only for commands whose Type is not "WpfImage", as a
+            // macro loaded from file holds plain ImageCommands.
             set {
                 if (this._editedCommand == value) return;
                 this._editedCommand = value;
@@ -286,7 +287,7 @@ namespace Cef.MyRecorder.ViewModel {
                 }
 
                 this.HasEditedCommand = value != null;
-                this.UseExtractImageMode = value != null && (value is WpfImageCommand) == false;
+                this.UseExtractImageMode = value != null && !value.Type.Equals("WpfImage", StringComparison.InvariantCultureIgnoreCase);
             }
         }
 

@@ -75,11 +75,13 @@ namespace Cef.MyRecorder.ViewModel
                 RecordUserCommand(new DownloadCommand { Url = a.Url, File = a.DownloadFilePath, StoreFile = DownloadCommandStoreFileMode.Yes });
             SelectedBrowserTab.DialogHandler.UploadRequested += (s, a) =>
                 RecordUserCommand(new SelectFileToUploadCommand { File = a.UploadFilePath });
-            // During a replay the page's file dialog gets the file of the last upload step.
-            SelectedBrowserTab.DialogHandler.RequestingUpload += (s, a) =>
+            // During a replay the page's file dialog gets the file of the upload step that follows
+            // the click now playing: that step is recorded once the file was picked.
+            SelectedBrowserTab.DialogHandler.RequestingUpload += (s, a) => OnUi(() =>
             {
-                if (IsReplaying) a.UploadFilePath = Globals.FileUploaded;
-            };
+                var upload = RecordedCommands.SkipWhile(c => c != SelectedRecordedCommand).Select(c => c.Command).OfType<SelectFileToUploadCommand>().FirstOrDefault();
+                if (IsReplaying && upload != null) a.UploadFilePath = Globals.ParseVars(upload.File ?? string.Empty);
+            });
 
             ConfidenceLevelControl = new ConfidenceLevelControlViewModel { Browser = browser };
             ConfidenceLevelControl.CloseRequested += (s, a) =>
@@ -298,7 +300,12 @@ namespace Cef.MyRecorder.ViewModel
             if (ReplayRecordFromCurrentCommandIndex || CurrentCommandIndex != 0)
                 engine.StartCommand(CurrentCommandIndex, ReplayRecordFromCurrentCommandIndex);
             else
+            {
+                // A run from the first command starts without the variables and data of earlier runs.
+                Globals.ResetGlobalVars();
+                Globals.ExtractDataList.Clear();
                 engine.Start();
+            }
         }
 
         private void PauseOrContinue()
@@ -388,21 +395,21 @@ namespace Cef.MyRecorder.ViewModel
 
         /// <summary>
         /// Shows the areas found by an image extract step: the green (primary) one and the pink
-        /// (secondary) ones, scaled like the confidence check's matches.
+        /// (secondary) ones.
         /// </summary>
         public void CheckAndDisplayImageExtractAreas(WpfImageExtractCommand command)
         {
             ImageExtractControl.ClearAreas();
             if (command == null) return;
-            var zoom = Globals.gZOOM;
+            // The engine gives the areas in view units already.
             if (command.GreenRectangle != Rect.Empty)
             {
                 var r = command.GreenRectangle;
-                ImageExtractControl.AddArea(r.X * zoom, r.Y * zoom, r.Width * zoom, r.Height * zoom, ImageExtractItemType.Primary);
+                ImageExtractControl.AddArea(r.X, r.Y, r.Width, r.Height, ImageExtractItemType.Primary);
             }
             foreach (var r in command.PinkRectangles.Where(p => p != Rect.Empty))
             {
-                ImageExtractControl.AddArea(r.X * zoom, r.Y * zoom, r.Width * zoom, r.Height * zoom, ImageExtractItemType.Secondary);
+                ImageExtractControl.AddArea(r.X, r.Y, r.Width, r.Height, ImageExtractItemType.Secondary);
             }
         }
 

@@ -54,16 +54,12 @@ namespace Cef.Replay.Engine.Wpf
     using CefSharp.Wpf;
     using HtmlTableToCsvScrapper;
     using Newtonsoft.Json;
-    using Keys = System.Windows.Forms.Keys;
 
     /// <summary>
     /// Plays a record's commands in the embedded browser.
     /// </summary>
     public class WpfReplayEngine : ConsoleReplayEngine
     {
-        private const int WM_KEYDOWN = 0x0100;
-        private const int WM_KEYUP = 0x0101;
-
         // Pure green frames the primary area of a reference image, pink the secondary ones.
         private static readonly ImageDetectionColor GreenFrame = new ImageDetectionColor { Green = 255 };
         private static readonly ImageDetectionColor PinkFrame = new ImageDetectionColor { Red = 255, Blue = 255 };
@@ -142,16 +138,15 @@ namespace Cef.Replay.Engine.Wpf
 
         /// <summary>
         /// Every parameter is kept for the commands that read it (ErrorIgnore, ReplaySpeedMode,
-        /// NavigateWaitDelay, FindImageCommandTimeout...). Proxy, UserAgent and DeleteAllCookies
-        /// are kept only: the browser takes its proxy and user agent when it starts, and its cookie
-        /// store is not reachable from here.
+        /// NavigateWaitDelay, FindImageCommandTimeout...). UserAgent is kept only: the browser
+        /// takes its user agent when it starts.
         /// </summary>
         protected override void PlayParameterCommand(ParameterCommand parameterCommand)
         {
             if (parameterCommand == null)
                 return;
 
-            var value = parameterCommand.Value is string ? Globals.ParseVars((string)parameterCommand.Value) : parameterCommand.Value;
+            var value = parameterCommand.Value is string ? ParseVars((string)parameterCommand.Value) : parameterCommand.Value;
             Parameters[parameterCommand.Name] = value;
             switch (parameterCommand.Name)
             {
@@ -164,6 +159,19 @@ namespace Cef.Replay.Engine.Wpf
                     break;
                 case ReplayEngineGlobals.ExtractAddParameterName:
                     Globals.ExtractDataList.Add(Convert.ToString(value));
+                    break;
+                case ReplayEngineGlobals.DeleteAllCookiesParameterName:
+                    if (IsYes(value)) CefSharp.Cef.GetGlobalCookieManager().DeleteCookies(string.Empty, string.Empty);
+                    break;
+                case ReplayEngineGlobals.ProxyParameterName:
+                    // CEF sets a request context's preferences on its own UI thread only.
+                    var host = Host;
+                    var proxy = new Dictionary<string, object> { { "mode", "fixed_servers" }, { "server", Convert.ToString(value) } };
+                    CefSharp.Cef.UIThreadTaskFactory.StartNew(() =>
+                    {
+                        string error;
+                        host.RequestContext.SetPreference("proxy", proxy, out error);
+                    }).Wait();
                     break;
             }
         }
@@ -195,7 +203,7 @@ namespace Cef.Replay.Engine.Wpf
                     Browser.SimulateMouseWheel(imageCommand.Value ?? string.Empty);
                     return;
                 case ImageCommandKind.Type:
-                    Host.SimulateUserInput(Globals.ParseVars(imageCommand.Value ?? string.Empty));
+                    Host.SimulateUserInput(ParseVars(imageCommand.Value ?? string.Empty));
                     return;
                 case ImageCommandKind.Find:
                     PlayFind(imageCommand);
@@ -232,7 +240,7 @@ namespace Cef.Replay.Engine.Wpf
             else if (imageCommand.Mode == ImageCommandKind.TypeAndImage || imageCommand.Mode == ImageCommandKind.RelativeTypeAndImage || imageCommand.Type.ToLower().Contains("type"))
             {
                 Host.SimulateMouseClick(x, y, MouseButtonType.Left);
-                Host.SimulateUserInput(Globals.ParseVars(imageCommand.Value ?? string.Empty));
+                Host.SimulateUserInput(ParseVars(imageCommand.Value ?? string.Empty));
             }
             else
                 Click(x, y, imageCommand.Mode == ImageCommandKind.ClickRight ? ClickHowModes.Right_Click : imageCommand.ClickHowMode);
@@ -363,7 +371,15 @@ namespace Cef.Replay.Engine.Wpf
             if (navigateCommand == null)
                 return;
 
-            Navigate(Globals.ParseVars(navigateCommand.Url ?? string.Empty));
+            Navigate(ParseVars(navigateCommand.Url ?? string.Empty));
+        }
+
+        /// <summary>
+        /// Replaces the macro variables on the UI thread, where ${!PASTE} can read the clipboard.
+        /// </summary>
+        private static string ParseVars(string text)
+        {
+            return Application.Current.Dispatcher.Invoke(() => Globals.ParseVars(text));
         }
 
         /// <summary>
@@ -391,7 +407,7 @@ namespace Cef.Replay.Engine.Wpf
             if (screenshotCommand == null)
                 return;
 
-            var file = Globals.ParseVars(screenshotCommand.File ?? string.Format("screenshot_{0:yyyyMMdd}_{0:HHmmss}.png", DateTime.Now));
+            var file = ParseVars(screenshotCommand.File ?? string.Format("screenshot_{0:yyyyMMdd}_{0:HHmmss}.png", DateTime.Now));
             var folder = !string.IsNullOrEmpty(Globals.CurrentFolderDownload) ? Globals.CurrentFolderDownload : Globals.FolderDownload;
             if (!Path.IsPathRooted(file) && !string.IsNullOrEmpty(folder))
                 file = Path.Combine(folder, file);
@@ -416,17 +432,16 @@ namespace Cef.Replay.Engine.Wpf
                 return;
 
             var host = Host;
-            var modifiers = new List<int>();
-            if (typeCommand.ControlKeyPressed) modifiers.Add((int)Keys.ControlKey);
-            if (typeCommand.AltKeyPressed) modifiers.Add((int)Keys.Menu);
-            modifiers.ForEach(key => host.SendKeyEvent(WM_KEYDOWN, key, 0));
-            if (modifiers.Any())
+            // The modifiers go with the key: CEF would take them from the physical keyboard.
+            if (typeCommand.ControlKeyPressed || typeCommand.AltKeyPressed)
             {
-                host.SendKeyEvent(WM_KEYDOWN, typeCommand.KeyCode, 0);
-                host.SendKeyEvent(WM_KEYUP, typeCommand.KeyCode, 0);
+                var modifiers = (typeCommand.ControlKeyPressed ? CefEventFlags.ControlDown : CefEventFlags.None)
+                    | (typeCommand.AltKeyPressed ? CefEventFlags.AltDown : CefEventFlags.None)
+                    | (typeCommand.ShiftKeyPressed ? CefEventFlags.ShiftDown : CefEventFlags.None);
+                host.SendKeyEvent(new KeyEvent { Type = KeyEventType.RawKeyDown, WindowsKeyCode = typeCommand.KeyCode, Modifiers = modifiers });
+                host.SendKeyEvent(new KeyEvent { Type = KeyEventType.KeyUp, WindowsKeyCode = typeCommand.KeyCode, Modifiers = modifiers });
             }
             else host.SimulateTypeChar(typeCommand.KeyCode, typeCommand.ShiftKeyPressed);
-            modifiers.ForEach(key => host.SendKeyEvent(WM_KEYUP, key, 0));
         }
 
         protected override void PlayTypeTextCommand(TypeTextCommand typeCommand)
@@ -434,7 +449,7 @@ namespace Cef.Replay.Engine.Wpf
             if (typeCommand == null)
                 return;
 
-            Host.SimulateUserInput(Globals.ParseVars(typeCommand.Text ?? string.Empty));
+            Host.SimulateUserInput(ParseVars(typeCommand.Text ?? string.Empty));
         }
 
         /// <summary>
@@ -445,7 +460,7 @@ namespace Cef.Replay.Engine.Wpf
             if (typeCommand == null)
                 return;
 
-            Globals.gJSRESULT = Browser.RunJS(Globals.ParseVars(typeCommand.JS ?? string.Empty));
+            Globals.gJSRESULT = Browser.RunJS(ParseVars(typeCommand.JS ?? string.Empty));
             if (Globals.gJSRESULT != null && Globals.gJSRESULT.StartsWith("ERROR"))
                 Fail(typeCommand, Globals.gJSRESULT);
         }
@@ -466,7 +481,7 @@ namespace Cef.Replay.Engine.Wpf
             if (command == null)
                 return;
 
-            Host.SimulateUserInput(Globals.ParseVars(command.Text ?? string.Empty));
+            Host.SimulateUserInput(ParseVars(command.Text ?? string.Empty));
         }
 
         /// <summary>
@@ -479,7 +494,7 @@ namespace Cef.Replay.Engine.Wpf
                 return;
 
             if (command.Mode == TabCommandMode.Open)
-                Navigate(Globals.ParseVars(command.Url ?? string.Empty));
+                Navigate(ParseVars(command.Url ?? string.Empty));
             else if (command.Mode == TabCommandMode.Switch)
                 Fail(command, "Cannot switch to tab " + command.Index + ": the replay plays in one browser tab.");
         }
@@ -492,7 +507,7 @@ namespace Cef.Replay.Engine.Wpf
             if (command == null)
                 return;
 
-            Globals.FileUploaded = Globals.ParseVars(command.File ?? string.Empty);
+            Globals.FileUploaded = ParseVars(command.File ?? string.Empty);
         }
 
         private void Click(int x, int y, ClickHowModes clickHowMode)
