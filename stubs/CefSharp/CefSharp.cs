@@ -101,6 +101,7 @@ namespace CefSharp
     public interface IFileDialogCallback
     {
         void Continue(int selectedAcceptFilter, List<string> filePaths);
+        void Cancel();
     }
 
     public interface IDialogHandler
@@ -137,6 +138,7 @@ namespace CefSharp
     {
         bool IsDisposed { get; }
         void Continue(bool success);
+        void Continue(bool success, string userInput);
     }
 
     public interface IJsDialogHandler

@@ -47,8 +47,8 @@ namespace Cef.MyRecorder.View
 
         /// <summary>
         /// A subscriber to RequestingUpload can supply a preset path and skip the picker. Returning
-        /// true tells CEF this handler owns the dialog, so the callback must be continued or left
-        /// unanswered here.
+        /// true tells CEF this handler owns the dialog, so the callback is continued or cancelled
+        /// here.
         /// </summary>
         public bool OnFileDialog(CefSharp.IWebBrowser chromiumWebBrowser, IBrowser browser, CefFileDialogMode mode, CefFileDialogFlags flags, string title, string defaultFilePath, List<string> acceptFilters, int selectedAcceptFilter, IFileDialogCallback callback)
         {
@@ -64,13 +64,17 @@ namespace Cef.MyRecorder.View
                 OpenFileDialog dialog = new OpenFileDialog();
                 dialog.Filter = "All files (*.*)|*.*";
                 // ShowDialog returns a nullable bool, so cancel and close both fail this test and
-                // the callback is never continued.
+                // cancel the callback.
                 if (dialog.ShowDialog() == true)
                 {
                     callback.Continue(selectedAcceptFilter, new List<string> { dialog.FileName });
                     // UploadRequested is raised only for a file picked by the user, never for a
                     // preset path.
                     RaiseUploadRequested(new BrowserTabUpdloadRequestEventArgs() { UploadFilePath = dialog.FileName });
+                }
+                else
+                {
+                    callback.Cancel();
                 }
             }
             return true;

@@ -44,6 +44,9 @@ namespace Cef.MyRecorder.View
                     }
                 }
             }
+            // Alerts and prompts are accepted too, a prompt with its default text, so the page's
+            // script goes on.
+            else if (callback != null && !callback.IsDisposed) callback.Continue(true, defaultPromptText);
 
 
             // CefSharp raises this off the WPF UI thread, so the view model is updated through the
