@@ -33,9 +33,13 @@ namespace Cef.MyRecorder.View
             if (_isCentered) return;
 
             Window window = Window.GetWindow(this);
-            // Window.GetWindow can return null before the control is in a window, and every pass
-            // before centring adds the handler again.
-            window.MouseMove += ImageRecordingControlView_MouseMove;
+            // Window.GetWindow can return null before the control is in a window; the handler is
+            // removed first, so the window holds it once however often this runs.
+            if (window != null)
+            {
+                window.MouseMove -= ImageRecordingControlView_MouseMove;
+                window.MouseMove += ImageRecordingControlView_MouseMove;
+            }
 
             Canvas.SetLeft(snapshotArea, (sizeInfo.NewSize.Width - snapshotArea.ActualWidth) / 2);
             // Leaves room for twice the command bar height below the frame. Example: height 600,
@@ -56,6 +60,7 @@ namespace Cef.MyRecorder.View
             {
                 // The window's MouseMove keeps the drag moving when the pointer leaves this
                 // control.
+                window.MouseMove -= ImageRecordingControlView_MouseMove;
                 window.MouseMove += ImageRecordingControlView_MouseMove;
             }
         }

@@ -106,6 +106,7 @@ namespace Cef.MyRecorder.View
 
         private void MetroWindow_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
+            ServiceLocator.HotkeyService.HotkeyExecuted -= HotkeyService_HotkeyExecuted;
         }
 
         private void MetroWindow_MouseDown(object sender, MouseButtonEventArgs e)

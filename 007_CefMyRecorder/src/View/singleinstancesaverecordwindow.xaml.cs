@@ -35,9 +35,9 @@ namespace Cef.MyRecorder.View
 
         private void HandleSaveClick(object sender, RoutedEventArgs e)
         {
-            // Requires the watcher from the two-argument constructor. The name check is exact and
-            // case-sensitive.
-            if (_recordWatcher.AvailableRecords.Any(r => r.RecordFileName == this.FileName))
+            // Without the watcher of the two-argument constructor no name is checked. The name
+            // check is exact and case-sensitive.
+            if (_recordWatcher != null && _recordWatcher.AvailableRecords.Any(r => r.RecordFileName == this.FileName))
             {
                 if (!ServiceLocator.WindowService.ShowYesNoDialog("Record with specified name already exists. Are you sure you want to overwrite it?", "Overwrite"))
                 {
