@@ -1,4 +1,5 @@
 using CefSharp;
+using Cef.MyRecorder.Service;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -120,15 +121,20 @@ namespace Cef.MyRecorder.View
                     if (destPath != args.DownloadFilePath)
                     {
                         // A newer completion for the same URL cancels the pending move, so only
-                        // the latest one runs.
-                        if (_downloadRequestCancellation.ContainsKey(downloadItem.Url))
+                        // the latest one runs. The map is shared with the moves running on pool
+                        // threads, so it is only touched under the lock.
+                        var cancellation = new CancellationTokenSource();
+                        lock (syncRoot)
                         {
-                            _downloadRequestCancellation[args.Url].Cancel();
-                            _downloadRequestCancellation.Remove(args.Url);
+                            if (_downloadRequestCancellation.ContainsKey(downloadItem.Url))
+                            {
+                                _downloadRequestCancellation[args.Url].Cancel();
+                                _downloadRequestCancellation.Remove(args.Url);
+                            }
+                            _downloadRequestCancellation.Add(downloadItem.Url, cancellation);
                         }
-                        _downloadRequestCancellation.Add(downloadItem.Url, new CancellationTokenSource());
                         // Delay to ensure finishing downloading until renaming file.
-                        Task task = Task.Delay(500, _downloadRequestCancellation[args.Url].Token).ContinueWith(o =>
+                        Task task = Task.Delay(500, cancellation.Token).ContinueWith(o =>
                         {
                             // The move runs after the delay even when the token was cancelled,
                             // because ContinueWith is not given the token; a missing source file
@@ -136,14 +142,17 @@ namespace Cef.MyRecorder.View
                             if (!File.Exists(args.DownloadFilePath)) return;
                             try
                             {
-                                // An existing file at the destination is overwritten; any I/O
-                                // failure is swallowed and leaves the entry in the cancellation
-                                // map.
+                                // An existing file at the destination is overwritten; an I/O
+                                // failure is logged, leaves the file where it was downloaded and
+                                // the entry in the cancellation map.
                                 if (File.Exists(destPath)) File.Delete(destPath);
                                 File.Move(args.DownloadFilePath, destPath);
-                                _downloadRequestCancellation.Remove(args.Url);
+                                lock (syncRoot) _downloadRequestCancellation.Remove(args.Url);
                             }
-                            catch { }
+                            catch (Exception ex)
+                            {
+                                ServiceLocator.LoggingService.Error(ex);
+                            }
                         });
                     }
                 }
