@@ -29,6 +29,7 @@ namespace Cef.MyRecorder
         #region Fields
 
         private int _connectedBridgeCount;
+        private readonly object _connectedBridgeCountLock = new object();
 
         #endregion
 
@@ -105,8 +106,8 @@ namespace Cef.MyRecorder
                         {
                             File.Delete(tf);
                         }
-                        break;
                     }
+                    break;
                 }
                 catch (Exception)
                 {
@@ -244,15 +245,16 @@ namespace Cef.MyRecorder
                         if (s != "")
                         {
                             bool v = Int32.TryParse(s, out i);
-                            regkey.Close();
                         }
                     }
                     catch { }
+                    regkey.Close();
                     i++;
                     if (i > 1000) i = 1000;
                     regkey = Registry.CurrentUser.OpenSubKey(@"Software\SeeShell", true);
                     if (regkey == null) regkey = Registry.CurrentUser.CreateSubKey(@"Software\SeeShell", RegistryKeyPermissionCheck.ReadWriteSubTree);
                     regkey.SetValue("api", i.ToString());
+                    regkey.Close();
                 }
             }
 
@@ -317,47 +319,52 @@ namespace Cef.MyRecorder
                 foreach (var navigateCommand in recordToLoad.Commands.OfType<NavigateCommand>())
                 {
                     if (string.IsNullOrWhiteSpace(navigateCommand.Url)) continue;
-                    navigateCommand.Url = Regex.Replace(navigateCommand.Url, "\\${" + variable.Key + "}", variable.Value,
+                    navigateCommand.Url = Regex.Replace(navigateCommand.Url, "\\${" + Regex.Escape(variable.Key) + "}", m => variable.Value,
                         RegexOptions.IgnoreCase);
                 }
                 foreach (var parameterCommand in recordToLoad.Commands.OfType<ParameterCommand>())
                 {
                     if (string.IsNullOrWhiteSpace(parameterCommand.Value.ToString())) continue;
-                    parameterCommand.Value = Regex.Replace(parameterCommand.Value.ToString(), "\\${" + variable.Key + "}", variable.Value,
+                    parameterCommand.Value = Regex.Replace(parameterCommand.Value.ToString(), "\\${" + Regex.Escape(variable.Key) + "}", m => variable.Value,
                         RegexOptions.IgnoreCase);
                 }
                 foreach (var typeTextCommand in recordToLoad.Commands.OfType<TypeTextCommand>())
                 {
                     if (string.IsNullOrWhiteSpace(typeTextCommand.Text)) continue;
-                    typeTextCommand.Text = Regex.Replace(typeTextCommand.Text, "\\${" + variable.Key + "}", variable.Value, RegexOptions.IgnoreCase);
+                    typeTextCommand.Text = Regex.Replace(typeTextCommand.Text, "\\${" + Regex.Escape(variable.Key) + "}", m => variable.Value, RegexOptions.IgnoreCase);
                 }
                 foreach (var imageCommand in recordToLoad.Commands.OfType<ImageCommand>().Where(ic => ic.Mode == ImageCommandKind.Find || ic.Mode == ImageCommandKind.Extract))
                 {
                     if (string.IsNullOrWhiteSpace(imageCommand.Value)) continue;
-                    imageCommand.Value = Regex.Replace(imageCommand.Value, "\\${" + variable.Key + "}", variable.Value, RegexOptions.IgnoreCase);
+                    imageCommand.Value = Regex.Replace(imageCommand.Value, "\\${" + Regex.Escape(variable.Key) + "}", m => variable.Value, RegexOptions.IgnoreCase);
                 }
 
             }
 
             if (commandIndex == 0)
             {
+                //wait up to 3 minutes for replay to be finished; the handler is attached before the
+                //replay starts, so the stop of a short replay is not missed
+                var SyncObject = new ManualResetEvent(false);
+                EventHandler replayStopped = (s, a) =>
+                {
+                    SyncObject.Set();
+                };
                 Application.Current.Dispatcher.Invoke(() =>
                 {
                     //check to stop an already running replay
                     if (vm.IsPaused) { vm.StopRecordOrReplay(); }
+                    vm.ReplayStopped += replayStopped;
                     // Start replay
                     vm.EditMode = RecordEditMode.Replay;
                     vm.InitializeFromRecord(recordToLoad, true);
                 });
 
-                //wait up to 3 minutes for replay to be finished
-                var SyncObject = new ManualResetEvent(false);
-                vm.ReplayStopped += (s, a) =>
-                {
-                    SyncObject.Set();
-                };
                 SyncObject.WaitOne(180000);
-                SyncObject.Reset();
+                //ReplayStopped is raised on the UI thread: once the handler is removed there, the
+                //wait handle is no longer used
+                Application.Current.Dispatcher.Invoke(() => vm.ReplayStopped -= replayStopped);
+                SyncObject.Dispose();
             }
             else
             {
@@ -627,13 +634,15 @@ namespace Cef.MyRecorder
         private void PipeThread(object parameter)
         {
             string fn = (string)parameter;
+            bool connected = false;
             try
             {
                 using (var stream = new NamedPipeServerStream(fn, PipeDirection.InOut, 8))
                 {
                     // Wait for incoming connection
                     stream.WaitForConnection();
-                    ConnectedBridgeCount++;
+                    connected = true;
+                    lock (_connectedBridgeCountLock) ConnectedBridgeCount++;
 
                     //when 1st PipeThread wakes up spawn a new listener
                     var pipeName = Guid.NewGuid().ToString();
@@ -787,7 +796,7 @@ namespace Cef.MyRecorder
             }
             finally
             {
-                ConnectedBridgeCount--;
+                if (connected) lock (_connectedBridgeCountLock) ConnectedBridgeCount--;
                 RemovePipeReference(fn);
             }
         }
