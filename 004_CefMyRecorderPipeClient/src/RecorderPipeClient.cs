@@ -235,12 +235,13 @@ namespace Cef.MyRecorder.Pipe.Client
                                     }
                                     finally
                                     {
-                                        // A reply is always dequeued and recorded, even an empty
-                                        // one, so waiting callers are released. With a single
-                                        // consumer, this removes the request that was peeked.
-                                        // It replaces the reply of an earlier equal request.
-                                        context.Requests.TryDequeue(out found);
+                                        // A reply is always recorded and then dequeued, even an
+                                        // empty one, so waiting callers are released and find it.
+                                        // With a single consumer, this removes the request that
+                                        // was peeked. It replaces the reply of an earlier equal
+                                        // request.
                                         context.Responses[found] = dataReceivedStr;
+                                        context.Requests.TryDequeue(out found);
                                     }
                                 }
                             }
