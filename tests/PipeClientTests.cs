@@ -145,6 +145,32 @@ public sealed class PipeClientTests : IDisposable
         Assert.Equal(-1, new RecorderComHelper().getAPIVersion());
     }
 
+    // An app that cannot be started, or a started one that never serves its pipe (the connect
+    // times out, the app is killed): Open fails as no application created.
+    [Fact]
+    public void NewInstance_ThatCannotStartOrWhosePipeNeverComes_OpenFails()
+    {
+        var app = Path.Combine(_dir, "empty.exe");
+        File.WriteAllText(app, "");
+        using (var client = new RecorderPipeClient(app))
+        {
+            Assert.False(client.Open(true, T));
+            Assert.Equal((-20, NoApp), (client.ErrorCode, client.GetLastError()));
+        }
+
+        app = Path.Combine(_dir, "silent.sh");
+        File.WriteAllText(app, "#!/bin/sh\necho $$ > \"$0.a\" && mv \"$0.a\" \"$0.pid\"\nexec sleep 30\n");
+        Process.Start("chmod", "+x " + app).WaitForExit();
+
+        using (var client = new RecorderPipeClient(app))
+        {
+            Assert.False(client.Open(true, T));
+            Assert.Equal((-20, NoApp), (client.ErrorCode, client.GetLastError()));
+            var pid = int.Parse(File.ReadAllText(app + ".pid").Trim());
+            Assert.Throws<ArgumentException>(() => Process.GetProcessById(pid));
+        }
+    }
+
     // The app is started as "<app> -p <pipe> <cmdline>" and serves the pipe; Close is sent and the
     // started process is killed. The stand-in app is a POSIX shell script that stays alive.
     [Fact]

@@ -105,8 +105,9 @@ namespace Cef.MyRecorder.Pipe.Client
         /// <summary>
         /// Starts the server only when no process is attached, passing "-p &lt;pipe&gt;
         /// &lt;cmdline&gt;", then connects the pipe with a 10 000 ms timeout. Does nothing if the
-        /// pipe name is empty or AppPath is not an existing file. Failures are caught, leaving
-        /// whatever fields were already set.
+        /// pipe name is empty or AppPath is not an existing file. Failures are caught and the
+        /// context is cleaned up in full (a server started here is killed), so it reads as not
+        /// opened.
         /// </summary>
         private static void SetupContext(RecorderPipeContext context)
         {
@@ -133,7 +134,7 @@ namespace Cef.MyRecorder.Pipe.Client
                 }
                 catch (Exception)
                 {
-
+                    CleanupContext(context, true);
                 }
             }
         }
