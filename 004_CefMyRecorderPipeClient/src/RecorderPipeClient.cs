@@ -116,10 +116,12 @@ namespace Cef.MyRecorder.Pipe.Client
                 try
                 {
                     // When attaching, ServerProcess is null if no running process matched the
-                    // recorded id, and then a new server is started on the recorded pipe name.
+                    // recorded id, and then a new server is started on the recorded pipe name,
+                    // owned by this client.
                     if (!context.IsOpened)
                     {
                         context.ServerProcess = new Process();
+                        context.WasServerProcessRunning = false;
 
                         context.ServerProcess.StartInfo.FileName = context.AppPath;
                         context.ServerProcess.StartInfo.Arguments = "-p " + context.PipeName;
@@ -274,7 +276,7 @@ namespace Cef.MyRecorder.Pipe.Client
                 Task<bool> task = Task.Factory.StartNew(() =>
                 {
                     RecorderPipeRequest found;
-                    while (context.Requests.TryPeek(out found))
+                    while (context.Requests.TryPeek(out found) && !cancelationTokenSource.IsCancellationRequested)
                     {
                         Task.Delay(100).Wait();
                     }                
@@ -282,11 +284,11 @@ namespace Cef.MyRecorder.Pipe.Client
                     return true;
                 }, cancelationTokenSource.Token);
 
-                task.Wait(timeout);
+                var completed = task.Wait(timeout);
 
                 cancelationTokenSource.Cancel();
 
-                return !task.IsCompleted;
+                return !completed;
             }
         }
 
@@ -410,8 +412,8 @@ namespace Cef.MyRecorder.Pipe.Client
             }
 
             // The pipe is released in every case; the server is killed only if this client started
-            // it.
-            CleanupContext(_lastCreatedContext);
+            // it. The full cleanup also ends the pipe thread of a server left running.
+            CleanupContext(_lastCreatedContext, true);
 
             RecorderPipeContext found;
             _openedContexts.TryRemove(_lastCreatedContext.PipeName, out found);
