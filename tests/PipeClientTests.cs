@@ -143,6 +143,7 @@ public sealed class PipeClientTests : IDisposable
             Assert.Equal(NoApp, helper.getLastError());
         }
         Assert.Equal(-1, new RecorderComHelper().getAPIVersion());
+        Assert.Equal(-1, new BrowserComHelper().getAPIVersion());
     }
 
     // An app that cannot be started, or a started one that never serves its pipe (the connect

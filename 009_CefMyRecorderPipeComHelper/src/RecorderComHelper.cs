@@ -168,6 +168,9 @@ namespace Cef.MyRecorder.Pipe.ComHelper
         [ComVisible(true)]
         public int getAPIVersion()
         {
+            if (_pipeClient == null)
+                return -1;
+
             return _pipeClient.GetAPIVersion();
         }
 
