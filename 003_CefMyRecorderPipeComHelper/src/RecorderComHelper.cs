@@ -38,7 +38,10 @@ namespace Cef.MyRecorder.Pipe.ComHelper
                     // If neither key exists, the path stays empty and every command returns -1.
                     if(rk != null)
                     {
-                        _appPath = (String)rk.GetValue("appPath");
+                        using (rk)
+                        {
+                            _appPath = (String)rk.GetValue("appPath");
+                        }
                     }
 
                 }

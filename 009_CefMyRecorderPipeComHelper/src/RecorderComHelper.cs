@@ -38,7 +38,8 @@ namespace Cef.MyRecorder.Pipe.ComHelper
                         key = Registry.LocalMachine.OpenSubKey(@"Software\Wow6432Node\seeshell");
 
                     if (key != null)
-                        _appPath = (string)key.GetValue("appPathBrowser");
+                        using (key)
+                            _appPath = (string)key.GetValue("appPathBrowser");
                 }
 
                 return _appPath;
