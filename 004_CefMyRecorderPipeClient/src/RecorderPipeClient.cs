@@ -105,8 +105,9 @@ namespace Cef.MyRecorder.Pipe.Client
         /// <summary>
         /// Starts the server only when no process is attached, passing "-p &lt;pipe&gt;
         /// &lt;cmdline&gt;", then connects the pipe with a 10 000 ms timeout. Does nothing if the
-        /// pipe name is empty or AppPath is not an existing file. Failures are caught, leaving
-        /// whatever fields were already set.
+        /// pipe name is empty or AppPath is not an existing file. Failures are caught and the
+        /// context is cleaned up in full (a server started here is killed), so it reads as not
+        /// opened.
         /// </summary>
         private static void SetupContext(RecorderPipeContext context)
         {
@@ -115,10 +116,12 @@ namespace Cef.MyRecorder.Pipe.Client
                 try
                 {
                     // When attaching, ServerProcess is null if no running process matched the
-                    // recorded id, and then a new server is started on the recorded pipe name.
+                    // recorded id, and then a new server is started on the recorded pipe name,
+                    // owned by this client.
                     if (!context.IsOpened)
                     {
                         context.ServerProcess = new Process();
+                        context.WasServerProcessRunning = false;
 
                         context.ServerProcess.StartInfo.FileName = context.AppPath;
                         context.ServerProcess.StartInfo.Arguments = "-p " + context.PipeName;
@@ -133,7 +136,7 @@ namespace Cef.MyRecorder.Pipe.Client
                 }
                 catch (Exception)
                 {
-
+                    CleanupContext(context, true);
                 }
             }
         }
@@ -235,12 +238,13 @@ namespace Cef.MyRecorder.Pipe.Client
                                     }
                                     finally
                                     {
-                                        // A reply is always dequeued and recorded, even an empty
-                                        // one, so waiting callers are released. With a single
-                                        // consumer, this removes the request that was peeked.
-                                        // It replaces the reply of an earlier equal request.
-                                        context.Requests.TryDequeue(out found);
+                                        // A reply is always recorded and then dequeued, even an
+                                        // empty one, so waiting callers are released and find it.
+                                        // With a single consumer, this removes the request that
+                                        // was peeked. It replaces the reply of an earlier equal
+                                        // request.
                                         context.Responses[found] = dataReceivedStr;
+                                        context.Requests.TryDequeue(out found);
                                     }
                                 }
                             }
@@ -272,7 +276,7 @@ namespace Cef.MyRecorder.Pipe.Client
                 Task<bool> task = Task.Factory.StartNew(() =>
                 {
                     RecorderPipeRequest found;
-                    while (context.Requests.TryPeek(out found))
+                    while (context.Requests.TryPeek(out found) && !cancelationTokenSource.IsCancellationRequested)
                     {
                         Task.Delay(100).Wait();
                     }                
@@ -280,11 +284,11 @@ namespace Cef.MyRecorder.Pipe.Client
                     return true;
                 }, cancelationTokenSource.Token);
 
-                task.Wait(timeout);
+                var completed = task.Wait(timeout);
 
                 cancelationTokenSource.Cancel();
 
-                return !task.IsCompleted;
+                return !completed;
             }
         }
 
@@ -408,8 +412,8 @@ namespace Cef.MyRecorder.Pipe.Client
             }
 
             // The pipe is released in every case; the server is killed only if this client started
-            // it.
-            CleanupContext(_lastCreatedContext);
+            // it. The full cleanup also ends the pipe thread of a server left running.
+            CleanupContext(_lastCreatedContext, true);
 
             RecorderPipeContext found;
             _openedContexts.TryRemove(_lastCreatedContext.PipeName, out found);
