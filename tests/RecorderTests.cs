@@ -198,7 +198,8 @@ public class RecorderTests : IDisposable
     [Fact]
     public void HotkeyServicePicksTheMacroOfTheReleasedKeys()
     {
-        Set("MacroShortcuts", new HotkeyMacroList { Macros = new List<HotkeyMacro> { new HotkeyMacro { Shortcut = "Ctrl+Shift+D1", MacroName = "Login" }, new HotkeyMacro { Shortcut = "Alt+F2", MacroName = "A" }, new HotkeyMacro { Shortcut = "Alt+F2", MacroName = "B" } } });
+        // A shortcut left empty, or with a key name in lowercase, matches no key and stops no other.
+        Set("MacroShortcuts", new HotkeyMacroList { Macros = new List<HotkeyMacro> { new HotkeyMacro { Shortcut = "", MacroName = "Empty" }, new HotkeyMacro { Shortcut = "Ctrl+Shift+D1", MacroName = "Login" }, new HotkeyMacro { Shortcut = "Alt+F2", MacroName = "A" }, new HotkeyMacro { Shortcut = "Alt+F2", MacroName = "B" }, new HotkeyMacro { Shortcut = "Ctrl+f3", MacroName = "Lower" } } });
         NewConfiguration();
         var service = new HotkeyService();
         var fired = new List<string>();

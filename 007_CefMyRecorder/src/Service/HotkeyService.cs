@@ -27,6 +27,9 @@ namespace Cef.MyRecorder.Service
 			// The show/hide shortcut always sits first, ahead of the user macros.
 			this._macros.Add(applicationConfigurationService.GetShowHideAppShortcut());
 			this._macros.AddRange(applicationConfigurationService.GetMacroShortcuts());
+			// A shortcut whose key part is no Keys name (empty, or a lowercase or unknown name) can
+			// never be pressed; it is dropped, since parsing it in the key hook would throw there.
+			this._macros.RemoveAll(m => { try { m.Shortcut.GetApplicationShortcutCommands(); return false; } catch { return true; } });
 		}
 
 		private void HookManager_KeyUp(object sender, HookManagerKeyEventArgs args)
