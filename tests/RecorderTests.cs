@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
+using System.Linq;
 using System.Reflection;
 using Cef.MyRecorder.Properties;
 using Cef.MyRecorder.Service;
@@ -212,5 +213,30 @@ public class RecorderTests : IDisposable
         press(false, true, false, 49);  // no such shortcut
         press(false, false, true, 113); // Alt+F2 is given twice: nothing
         Assert.Equal(new[] { "Ctrl+Shift+D1=Login", "Ctrl+Shift+X=" }, fired);
+    }
+
+    [Fact]
+    public void DownloadStepTakesItsFileNameFromTheUrlPath()
+    {
+        NewConfiguration();
+        var record = new Record { Commands = { new DownloadCommand { Url = "https://example.com/files/report.pdf?id=3" }, new DownloadCommand { Url = "" }, new DownloadCommand() } };
+        var viewModel = new MultiInstanceRecordViewModel();
+
+        viewModel.InitializeFromRecord(record);
+
+        Assert.Equal(new[] { "report.pdf", "", "" }, viewModel.RecordedCommands.Select(c => ((DownloadCommandViewModel)c).File));
+    }
+
+    [Fact]
+    public void ImageStepResetRefreshesItsClickMode()
+    {
+        var step = new ImageCommandViewModel(new ImageCommand { Mode = ImageCommandKind.Click });
+        var raised = new List<string>();
+        step.PropertyChanged += (s, a) => raised.Add(a.PropertyName);
+
+        step.Command.ClickHowMode = ClickHowModes.Double_Click;
+        step.Reset();
+
+        Assert.Contains("ClickHowMode", raised);
     }
 }

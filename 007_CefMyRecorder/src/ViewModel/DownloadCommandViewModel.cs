@@ -11,15 +11,14 @@ using System.Windows;
 namespace Cef.MyRecorder.ViewModel {
     public class DownloadCommandViewModel : RecordCommandViewModel<DownloadCommand> {
         /// <summary>
-        /// Fills in a missing file name from the URL. new Uri throws on a null or relative Url, and
-        /// that happens before the blank check.
+        /// Fills in a missing file name from the URL: the last segment of an absolute URL's path,
+        /// without its query, else the text after the last "/" of the Url.
         /// </summary>
         public DownloadCommandViewModel(DownloadCommand command)
             : base(command) {
             this.OpenDirectoryCommand = new RelayCommand(this.OpenDirectoryInExplorer);
             if (this.Command != null && string.IsNullOrWhiteSpace(this.Command.File)) {
-                var uri = new Uri(this.Command.Url);
-                this.Command.File = string.IsNullOrWhiteSpace(this.Command.Url) ? Path.GetFileName(uri.LocalPath) : this.Command.Url.Split('/').Last();
+                this.Command.File = Uri.TryCreate(this.Command.Url, UriKind.Absolute, out Uri uri) ? Path.GetFileName(uri.LocalPath) : (this.Command.Url ?? string.Empty).Split('/').Last();
             }
 
             this.WaitSince = new TimeSpan();

@@ -27,7 +27,7 @@ namespace Cef.MyRecorder.ViewModel
         {
             base.Reset();
 
-            this.RaisePropertyChanged("ClickHow");
+            this.RaisePropertyChanged("ClickHowMode");
             this.RaisePropertyChanged("Mode");
             this.RaisePropertyChanged("Image");
             this.RaisePropertyChanged("TypedValue");

@@ -260,8 +260,7 @@ namespace Cef.MyRecorder.ViewModel
                     {
                         var imgCommand = command as DownloadCommand;
 
-                        var uri = new Uri(imgCommand.Url);
-                        imgCommand.File = string.IsNullOrWhiteSpace(imgCommand.Url) ? Path.GetFileName(uri.LocalPath) : imgCommand.Url.Split('/').Last();
+                        imgCommand.File = Uri.TryCreate(imgCommand.Url, UriKind.Absolute, out Uri uri) ? Path.GetFileName(uri.LocalPath) : (imgCommand.Url ?? string.Empty).Split('/').Last();
                     }
 
                     var vCommand = command.ToViewModel();
