@@ -79,6 +79,7 @@ namespace Cef.MyRecorder.ViewModel {
             this.CheckResults.Clear();
 
             var screenshotPath = string.Empty;
+            var extractedImagePathes = new string[0];
 
             try {
                 // Plain mode matches the whole image. Extract mode instead matches each area
@@ -91,10 +92,9 @@ namespace Cef.MyRecorder.ViewModel {
                     // left in result list the best results only
                     foreach (var match in matches) {
                         // Matches arrive best-first, so a match within about 5 px of one already
-                        // kept is a weaker duplicate and is dropped. The differences are signed,
-                        // so only matches at or to the right of and below a kept result are
-                        // compared.
-                        var nearest = this.CheckResults.FirstOrDefault(cr => Math.Round(cr.X - match.X) <= 5 && Math.Round(cr.Y - match.Y) <= 5);
+                        // kept is a weaker duplicate and is dropped. Kept results are zoomed, so
+                        // the match is zoomed the same way before the distance is taken.
+                        var nearest = this.CheckResults.FirstOrDefault(cr => Math.Abs(Math.Round(cr.X - match.X * Globals.gZOOM)) <= 5 && Math.Abs(Math.Round(cr.Y - match.Y * Globals.gZOOM)) <= 5);
 
 
                         // apply zoom level
@@ -124,13 +124,13 @@ namespace Cef.MyRecorder.ViewModel {
                         screenshotPath = await this._browser.TakeScreenshotAsync(string.Format("extraction_{0:yyyyMMdd}_{0:HHmmss}.png", DateTime.Now), fullscreen: false);
                         // Each extracted area is written to its own temporary file and deleted
                         // after it has been matched.
-                        var extractedImagePathes = ImageDetection.ExtractImages(this.ImagePath, greenRects);
+                        extractedImagePathes = ImageDetection.ExtractImages(this.ImagePath, greenRects).ToArray();
                         foreach (var extractedImagePath in extractedImagePathes) {
                             // find matches
                             var matches = ImageDetection.FindMatches(screenshotPath, extractedImagePath, this.ConfidenceLevel).OrderByDescending(m => m.Similarity).ToList();
                             // left in result list the best results only
                             foreach (var match in matches) {
-                                var nearest = this.CheckResults.FirstOrDefault(cr => Math.Round(cr.X - match.X) <= 5 && Math.Round(cr.Y - match.Y) <= 5);
+                                var nearest = this.CheckResults.FirstOrDefault(cr => Math.Abs(Math.Round(cr.X - match.X * Globals.gZOOM)) <= 5 && Math.Abs(Math.Round(cr.Y - match.Y * Globals.gZOOM)) <= 5);
                                 // apply zoom level
 
                                 float zoom = 0.8f;
@@ -147,8 +147,8 @@ namespace Cef.MyRecorder.ViewModel {
                                     Type = ConfidenceLevelItemType.Match
                                 });
                             }
-                            // This delete is skipped if FindMatches throws, so the remaining
-                            // extracted files are left on disk.
+                            // This delete is skipped if FindMatches throws; the finally below
+                            // then removes the remaining extracted files.
                             File.Delete(extractedImagePath);
                         }
                     }
@@ -161,6 +161,7 @@ namespace Cef.MyRecorder.ViewModel {
                 if (string.IsNullOrWhiteSpace(screenshotPath) == false && File.Exists(screenshotPath)) {
                     File.Delete(screenshotPath);
                 }
+                foreach (var extractedImagePath in extractedImagePathes.Where(File.Exists)) File.Delete(extractedImagePath);
             }
             // These lines run after the catch, so the UI always leaves the checking state, even
             // after a failure.
