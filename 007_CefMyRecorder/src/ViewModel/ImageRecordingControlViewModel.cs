@@ -198,9 +198,10 @@ namespace Cef.MyRecorder.ViewModel
             }
             catch (Exception e)
             {
-                // Errors are only logged, and the path is still returned. A caller can get a path
-                // to an uncropped or missing file.
+                // The error is logged and no path is returned, so the step is recorded with no
+                // image rather than with an uncropped or missing file.
                 ServiceLocator.LoggingService.Error(e);
+                return null;
             }
             
             return screenshotPath;
