@@ -178,10 +178,12 @@ namespace Cef.MyRecorder.Service
                     key = Registry.CurrentUser.OpenSubKey("Software\\SeeShell", true);
                     if (key == null) key = Registry.CurrentUser.CreateSubKey("Software\\SeeShell", RegistryKeyPermissionCheck.ReadWriteSubTree);
                     key.SetValue("api", "0");
+                    key.Close();
                 }
             } else {
                 key = Registry.CurrentUser.CreateSubKey("Software\\SeeShell", RegistryKeyPermissionCheck.ReadWriteSubTree);
                 key.SetValue("api", "0");
+                key.Close();
             }
             
             // building compound version number with the presence or absence of each of the 5 characters

@@ -202,16 +202,17 @@ namespace Cef.MyRecorder.ViewModel
             string error = "";
             try
             {
-                var wc = new WebClient();
-
-                var uri = new UriBuilder { Host = ProxyIP, Port = ProxyPort }.Uri;
-                var cred = new NetworkCredential(ProxyUsername, ProxyPassword);
-                // The true argument bypasses the proxy for local addresses, and null means no
-                // bypass list.
-                wc.Proxy = new WebProxy(uri, true, null, cred);
-                // This request only checks that a page can be fetched through the proxy; its
-                // content is ignored.
-                wc.DownloadString("http://google.com/ncr");
+                using (var wc = new WebClient())
+                {
+                    var uri = new UriBuilder { Host = ProxyIP, Port = ProxyPort }.Uri;
+                    var cred = new NetworkCredential(ProxyUsername, ProxyPassword);
+                    // The true argument bypasses the proxy for local addresses, and null means no
+                    // bypass list.
+                    wc.Proxy = new WebProxy(uri, true, null, cred);
+                    // This request only checks that a page can be fetched through the proxy; its
+                    // content is ignored.
+                    wc.DownloadString("http://google.com/ncr");
+                }
             }
             catch (Exception exc)
             {
@@ -229,43 +230,38 @@ namespace Cef.MyRecorder.ViewModel
 
         public void OpenSelectSaveDirectoryDialog()
         {
-            string appPath = Service.ServiceLocator.ApplicationConfigurationService.GetApplicationDirectory();
+            string appPath = Service.ServiceLocator.ApplicationConfigurationService.GetUserDocDirectory();
 
             string path = Service.ServiceLocator.WindowService.ShowSelectDirectoryDialog();
             if (!string.IsNullOrWhiteSpace(path))
             {
-                // Removes the application directory wherever it appears in the path, so folders
-                // under it are stored as relative paths.
-                path = path.Replace(appPath, string.Empty);
-                // After the replace, a relative path still starts with the separator; that
-                // character is dropped. Paths of two characters or fewer are kept as they are.
-                if (path.Length > 2 && !System.IO.Path.IsPathRooted(path)) path = path.Substring(1);
+                // Folders under the user folder that relative settings are resolved against are
+                // stored relative to it, without the leading separator; any other is kept whole.
+                if (path.StartsWith(appPath + System.IO.Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase)) path = path.Substring(appPath.Length + 1);
                 SaveDirectory = path;
             }
         }
 
         public void OpenSelectImageDirectoryDialog()
         {
-            string appPath = Service.ServiceLocator.ApplicationConfigurationService.GetApplicationDirectory();
+            string appPath = Service.ServiceLocator.ApplicationConfigurationService.GetUserDocDirectory();
             string path = Service.ServiceLocator.WindowService.ShowSelectDirectoryDialog();
 
             if (!string.IsNullOrWhiteSpace(path))
             {
-                path = path.Replace(appPath, string.Empty);
-                if (path.Length > 2 && !System.IO.Path.IsPathRooted(path)) path = path.Substring(1);
+                if (path.StartsWith(appPath + System.IO.Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase)) path = path.Substring(appPath.Length + 1);
                 ImageDirectory = path;
             }
         }
 
         public void OpenSelectDownloadDirectoryDialog()
         {
-            string appPath = Service.ServiceLocator.ApplicationConfigurationService.GetApplicationDirectory();
+            string appPath = Service.ServiceLocator.ApplicationConfigurationService.GetUserDocDirectory();
             string path = Service.ServiceLocator.WindowService.ShowSelectDirectoryDialog();
 
             if (!string.IsNullOrWhiteSpace(path))
             {
-                path = path.Replace(appPath, string.Empty);
-                if (path.Length > 2 && !System.IO.Path.IsPathRooted(path)) path = path.Substring(1);
+                if (path.StartsWith(appPath + System.IO.Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase)) path = path.Substring(appPath.Length + 1);
                 DownloadDirectory = path;
             }
         }

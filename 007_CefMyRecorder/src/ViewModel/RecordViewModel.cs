@@ -96,11 +96,13 @@ namespace Cef.MyRecorder.ViewModel
             {
                 System.IO.File.Move(oldName, name);
                 // RecordFilePath changes only after File.Move succeeds. On failure it keeps the
-                // old path.
+                // old path, and the reason is shown as the error text.
                 this.RecordFilePath = name;
+                this.ErrorText = null;
             }
-            catch (Exception)
+            catch (Exception exc)
             {
+                this.ErrorText = exc.Message;
             }
 
         }
