@@ -33,6 +33,7 @@ namespace Cef.Desktop.View
         private double _originalLeft;
         private double _originalTop;
         private bool _isDragging = false;
+        private Window _window;
 
         #endregion
 
@@ -70,6 +71,7 @@ namespace Cef.Desktop.View
             }
 
             // Ecouteur de mouvement de souris.
+            Window.GetWindow(this).MouseMove -= ImageRecordingControlView_MouseMove;
             Window.GetWindow(this).MouseMove += ImageRecordingControlView_MouseMove;
 
             // Centre la zone de snapshot.
@@ -79,7 +81,7 @@ namespace Cef.Desktop.View
             Canvas.SetTop(this.snapshotArea, (sizeInfo.NewSize.Height - (this.snapshotArea.ActualHeight + this.commandArea.ActualHeight * 2)) / 2);
 
             // Until layout has given the frame a real width the centering is retried on the next
-            // size change; each retry also adds another MouseMove handler to the window.
+            // size change; the window's MouseMove handler is added once only.
             if (this.snapshotArea.ActualWidth > 1)
             {
                 this._isCentered = true;
@@ -92,11 +94,17 @@ namespace Cef.Desktop.View
 
 
             // Ajoute un ecouteur sur la fenêtre pour surveiller le mouvement de la souris
-            Window window = Window.GetWindow(this);
+            if (_window != null)
+            {
+                // The window left behind keeps no handler, so it does not hold this control.
+                _window.MouseMove -= ImageRecordingControlView_MouseMove;
+            }
+            Window window = _window = Window.GetWindow(this);
             if (window != null)
             {
                 // Listening on the window as well keeps the drag going when the pointer moves
                 // faster than the frame and leaves this control.
+                window.MouseMove -= ImageRecordingControlView_MouseMove;
                 window.MouseMove += ImageRecordingControlView_MouseMove;
             }
         }
@@ -138,6 +146,8 @@ namespace Cef.Desktop.View
                     _originalLeft = Canvas.GetLeft(snapshotArea);
                     _originalTop = Canvas.GetTop(snapshotArea);
                     _isDragging = true;
+                    // The release then reaches this control even outside it, so the drag ends.
+                    this.CaptureMouse();
                 }
             }
         }
@@ -199,12 +209,14 @@ namespace Cef.Desktop.View
             {
                 // Déterminer l'écran actuel de la fenêtre window
                 System.Windows.Forms.Screen currentScreen = GetScreen(CommandWindow);
+                // The screen's bounds are in pixels; Left and ActualWidth in device-independent units.
+                double pixelsPerUnit = VisualTreeHelper.GetDpi(CommandWindow).DpiScaleX;
 
                 // Ajuster la position de la fenêtre Command Window
-                if (CommandWindow.Left <= currentScreen.Bounds.Width / 2)
+                if (CommandWindow.Left <= currentScreen.Bounds.Width / 2 / pixelsPerUnit)
                 {
                     // Si la fenêtre est du côté gauche de l'écran, déplacer vers la partie droit
-                    this.CommandWindow.Left = currentScreen.Bounds.Right - this.CommandWindow.ActualWidth;
+                    this.CommandWindow.Left = currentScreen.Bounds.Right / pixelsPerUnit - this.CommandWindow.ActualWidth;
                 }
                 else
                 {
@@ -220,6 +232,7 @@ namespace Cef.Desktop.View
             // Release is handled even when no drag was active, and always ends any drag.
             e.Handled = true;
             _isDragging = false;
+            this.ReleaseMouseCapture();
         }
 
         #endregion

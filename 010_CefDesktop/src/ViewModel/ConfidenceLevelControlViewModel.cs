@@ -228,6 +228,7 @@ namespace Cef.Desktop.ViewModel
             CheckResults.Clear();
 
             string screenshotFile = string.Empty;
+            var images = new string[0];
             // The system DPI is read through a non-public static property by reflection, so this
             // line depends on that member existing.
             var dpiX = (int)typeof(SystemParameters).GetProperty("DpiX", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)
@@ -249,10 +250,10 @@ namespace Cef.Desktop.ViewModel
                     var matches = ImageDetection.FindMatches(screenshotFile, ImagePath, ConfidenceLevel).OrderByDescending(m => m.Similarity).ToList();
                     foreach (var match in matches)
                     {
-                        // A match within 5 pixels of an existing result is skipped. Because
+                        // A match within 5 units of an existing (scaled) result is skipped. Because
                         // matches are sorted by descending similarity, the best one at each spot
                         // is kept.
-                        if (CheckResults.FirstOrDefault(cr => Math.Abs(Math.Round(cr.X - match.X)) <= 5 && Math.Abs(Math.Round(cr.Y - match.Y)) <= 5) == null) 
+                        if (CheckResults.FirstOrDefault(cr => Math.Abs(Math.Round(cr.X - match.X * devicePixelRatio)) <= 5 && Math.Abs(Math.Round(cr.Y - match.Y * devicePixelRatio)) <= 5) == null) 
                         {
                             CheckResults.Add(new ConfidenceLevelItem 
                             {
@@ -279,7 +280,7 @@ namespace Cef.Desktop.ViewModel
                         DesktopScreenShot.SaveFullScreenShotToPng(screenshotFile);
                         IsVisible = true;
 
-                        var images = ImageDetection.ExtractImages(ImagePath, extractRects);
+                        images = ImageDetection.ExtractImages(ImagePath, extractRects).ToArray();
                         foreach(var image in images)
                         {
                             // The extra 0.5 argument lets weaker candidates through. Anything
@@ -291,7 +292,7 @@ namespace Cef.Desktop.ViewModel
                                 var match = matches[i];
                                 // Results from earlier extracted images are checked too, so two
                                 // regions that hit the same spot produce only one entry.
-                                if(CheckResults.FirstOrDefault(cr => Math.Abs(Math.Round(cr.X - match.X)) <= 5 && Math.Abs(Math.Round(cr.Y - match.Y)) <= 5) == null)
+                                if(CheckResults.FirstOrDefault(cr => Math.Abs(Math.Round(cr.X - match.X * devicePixelRatio)) <= 5 && Math.Abs(Math.Round(cr.Y - match.Y * devicePixelRatio)) <= 5) == null)
                                 {
                                     CheckResults.Add(new ConfidenceLevelItem 
                                     {
@@ -305,8 +306,8 @@ namespace Cef.Desktop.ViewModel
                                 }
                             }
                             // Each extracted image is deleted only after its matches are read. If
-                            // an exception is thrown, the remaining extracted files are not
-                            // deleted.
+                            // an exception is thrown, the finally below deletes the remaining
+                            // extracted files.
                             File.Delete(image);
                         }
                     }
@@ -318,12 +319,15 @@ namespace Cef.Desktop.ViewModel
             } 
             finally
             {
+                // A failed capture must not leave the view hidden.
+                IsVisible = true;
                 // The temporary screenshot is deleted whether the check succeeded or failed.
                 // Exceptions are only logged, so the state reset below always runs.
                 if (string.IsNullOrWhiteSpace(screenshotFile) == false && File.Exists(screenshotFile))
                 {
                     File.Delete(screenshotFile);
                 }
+                foreach (var image in images.Where(File.Exists)) File.Delete(image);
             }
 
             IsChecking = false;
