@@ -91,7 +91,7 @@ public sealed class ReplayEngineTests : IDisposable
         _engine.OnPlaying = i => { if (i == 1 && !_engine.Paused.WaitOne(0)) _engine.Pause(); };
         _engine.Start();
         Assert.True(_engine.Paused.WaitOne(5000));
-        Thread.Sleep(150); // command 1 ends and the timer keeps ticking while paused
+        Thread.Sleep(150); // command 1 ends while paused and the timer stays off
         Assert.Equal("0,1", _engine.Played);
         Assert.True(_engine.IsPaused);
 
@@ -116,6 +116,30 @@ public sealed class ReplayEngineTests : IDisposable
         Assert.InRange(watch.ElapsedMilliseconds, 295, 2000);
         Assert.Equal("0,1,2,3,4", _engine.Played);
         Assert.Equal(new[] { "act:0", "act:1", "act:2", "act:3" }, _engine.Entries("act:"));
+    }
+
+    // With nothing at the play index (an empty record, or a shorter record set while paused) the
+    // replay stops instead of staying in play.
+    [Fact]
+    public void NothingLeftAtThePlayIndex_Stops()
+    {
+        using (var empty = new Engine(new Record()))
+        {
+            empty.Start();
+            empty.WaitStopped();
+            Assert.False(empty.IsPlaying);
+        }
+
+        _engine.OnPlaying = i => { if (i == 1 && !_engine.Paused.WaitOne(0)) _engine.Pause(); };
+        _engine.Start();
+        Assert.True(_engine.Paused.WaitOne(5000));
+        Thread.Sleep(150);
+        _engine.Record = new Record { Commands = { _record.Commands[0] } };
+        _engine.Continue();
+        _engine.WaitStopped();
+
+        Assert.False(_engine.IsPlaying);
+        Assert.Equal("0,1", _engine.Played);
     }
 
     // Stop resets the play index so the next Start begins at the first command, though the

@@ -82,7 +82,15 @@ namespace Cef.Replay.Engine
                 _playTimer.Enabled = false;
             }
 
-            var _tmpCommand = _playCommands[_playIndex];
+            // Past the end (an empty record, or a shorter record set while paused) nothing is
+            // left to play, so playback stops.
+            var _tmpCommand = _playCommands.Length > _playIndex ? _playCommands[_playIndex] : null;
+
+            if (_tmpCommand == null)
+            {
+                Stop();
+                return;
+            }
 
             RaisePlayingCommand(_tmpCommand);
 
@@ -118,10 +126,10 @@ namespace Cef.Replay.Engine
                 _playIndex++;
 
             // Null here means the end of the list; the timer stays off and Stop resets the index
-            // to 0.
+            // to 0. After a Pause during the command it stays off too, until Continue.
             var _tmpNextCommand = _playCommands.Length > _playIndex ? _playCommands[_playIndex] : null;
 
-            if (_playTimer != null && _tmpNextCommand != null)
+            if (IsPlaying && _playTimer != null && _tmpNextCommand != null)
             {
                 _playTimer.Enabled = true;
             }
@@ -160,8 +168,8 @@ namespace Cef.Replay.Engine
             LastStartTime = DateTime.Now;
             CreateTimer();
 
-            // The index is not range-checked; an index past the end fails when the timer handler
-            // reads the array.
+            // The index is not range-checked; with an index past the end the timer handler finds
+            // nothing to play and stops.
             _playIndex = index;
 
             _isOneCommandPlayMode = !replayRecordFromCurrentCommandIndex;
