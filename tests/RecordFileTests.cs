@@ -12,7 +12,6 @@ using Record = Cef.Replay.Model.Record;
 
 public sealed class RecordFileTests : IDisposable
 {
-    // No "tmp_" or ".see" inside the folder name: ToCompressedFile rewrites those in the whole path.
     readonly string _dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "rec" + Guid.NewGuid().ToString("N"))).FullName;
 
     public void Dispose() => Directory.Delete(_dir, true);
@@ -44,6 +43,8 @@ public sealed class RecordFileTests : IDisposable
             new WaitCommand { Delay = 1500 },
             new TabCommand { Mode = TabCommandMode.Switch, Index = 2 },
             new TabCommand { Mode = TabCommandMode.Open, Index = 5, Url = "https://example.com/" },
+            new MouseMoveCommand { Image = clickPng, MoveMode = MoveModes.Up },
+            new InactiveCommand { Comment = "off" },
         }
     };
 
@@ -52,7 +53,7 @@ public sealed class RecordFileTests : IDisposable
     {
         Assert.Equal(new DateTime(2024, 5, 6), r.CreationDate);
         var c = r.Commands;
-        Assert.Equal(11, c.Count);
+        Assert.Equal(13, c.Count);
         var nav = Assert.IsType<NavigateCommand>(c[0]);
         Assert.Equal(("https://example.org/", "start", "Navigate"), (nav.Url, nav.Comment, nav.Type));
         Assert.Equal("hello", Assert.IsType<TypeTextCommand>(c[1]).Text);
@@ -75,6 +76,9 @@ public sealed class RecordFileTests : IDisposable
         Assert.Equal((TabCommandMode.Switch, 2), (sw.Mode, sw.Index));
         var open = Assert.IsType<TabCommand>(c[10]);
         Assert.Equal((TabCommandMode.Open, 0, "https://example.com/"), (open.Mode, open.Index, open.Url));
+        var move = Assert.IsType<MouseMoveCommand>(c[11]);
+        Assert.Equal(("click.png", 0.5f, MoveModes.Up), (move.Image, move.ConfidenceLevel, move.MoveMode));
+        Assert.Equal(("Inactive", "off"), (Assert.IsType<InactiveCommand>(c[12]).Type, c[12].Comment));
     }
 
     [Fact]
@@ -129,6 +133,7 @@ public sealed class RecordFileTests : IDisposable
     [Theory]
     [InlineData("ClickRelative", typeof(ImageCommand))]
     [InlineData("MoveRelative", typeof(MouseMoveCommand))]
+    [InlineData("InActive", typeof(InactiveCommand))]
     public void FromJsonFile_MapsTypeNamesToClasses(string type, Type expected)
     {
         var path = Path.Combine(_dir, "alias.json");
@@ -156,7 +161,7 @@ public sealed class RecordFileTests : IDisposable
     }
 
     // The recorder looks for drag-and-drop and search-area images beside the other images of the
-    // archive, but ToCompressedFile packs only those of ImageCommand and MouseMoveCommand.
+    // archive, so ToCompressedFile packs them too.
     [Fact]
     public void CompressedFile_PacksDragDropAndSearchAreaImages()
     {
@@ -164,5 +169,17 @@ public sealed class RecordFileTests : IDisposable
 
         using (var zip = ZipFile.OpenRead(record.ToCompressedFile(Path.Combine(_dir, "drag.see"))))
             Assert.Equal(new[] { "area.png", "drag.json", "from.png", "to.png" }, zip.Entries.Select(e => e.Name).OrderBy(n => n));
+    }
+
+    // A ".see" in a folder name (a user "joe.seeger") is not taken for the archive's extension.
+    [Fact]
+    public void CompressedFile_SavesInAFolderWithSeeInItsName()
+    {
+        var dir = Directory.CreateDirectory(Path.Combine(_dir, "joe.seeger")).FullName;
+
+        var see = new Record { Commands = { new NavigateCommand { Url = "u" } } }.ToCompressedFile(Path.Combine(dir, "macro.see"));
+
+        Assert.Equal(Path.Combine(dir, "macro.see"), see);
+        Assert.Equal(new[] { "macro.see" }, Directory.GetFileSystemEntries(dir).Select(Path.GetFileName));
     }
 }

@@ -15,6 +15,7 @@ namespace Cef.Replay.Model
     public class MouseMoveCommand : RecordCommand
     {
         public MouseMoveCommand() {
+            ConfidenceLevel = 0.5f;
         }
 
         [JsonProperty("MoveMode")]

@@ -48,6 +48,7 @@ namespace Cef.Replay.Model
                     case "Move":
                         return new MouseMoveCommand();
                     case "MoveRelative":
+                    case "MouseMove":
                     case "WpfMouseMove":
                         return new MouseMoveCommand();
                     case "LimitSearchArea":
@@ -72,6 +73,7 @@ namespace Cef.Replay.Model
                         return new DragDropCommand();
                     case "Wait":
                         return new WaitCommand();
+                    case "Inactive":
                     case "InActive":
                         return new InactiveCommand();
                     case "Tab":

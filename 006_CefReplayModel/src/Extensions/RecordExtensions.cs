@@ -25,7 +25,7 @@ namespace Cef.Replay.Model.Extensions
             {
                 // The JSON file is written under a .json name first, so it does not clash with the
                 // archive path.
-                if (Path.GetExtension(filePath) == ".see") filePath = filePath.Replace(".see", ".json");
+                if (Path.GetExtension(filePath) == ".see") filePath = Path.ChangeExtension(filePath, ".json");
                 filePath = record.ToJsonFile(filePath, true);
 
                 var fi = new FileInfo(filePath);
@@ -70,7 +70,7 @@ namespace Cef.Replay.Model.Extensions
 
                 // The archive name comes from the staging folder name with "tmp_" removed.
                 var recordFile = outputPath + ".see";
-                recordFile = recordFile.Replace("tmp_", string.Empty);
+                recordFile = Path.Combine(outputDir, Path.GetFileName(recordFile).Substring("tmp_".Length));
                 // CreateFromDirectory throws if the target exists, so the old archive is removed
                 // first.
                 if (File.Exists(recordFile)) File.Delete(recordFile); //overwrite
