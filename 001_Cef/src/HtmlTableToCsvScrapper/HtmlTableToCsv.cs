@@ -41,8 +41,8 @@ namespace HtmlTableToCsvScrapper
 
             var allTrs = htmlDocument.DocumentNode.Descendants("tr");
             // The widest row, counting only direct td/th children. Shorter rows are padded up to
-            // this width.
-            var columnCountMax = allTrs.Max(tr => tr.SelectNodes("td|th").Count);
+            // this width. A row without direct cells counts as 0, and no rows at all give 0.
+            var columnCountMax = allTrs.Max(tr => (int?)tr.SelectNodes("td|th")?.Count) ?? 0;
             var rowspanned = new List<RowSpan>();
 
             foreach (var tr in allTrs)
@@ -55,12 +55,17 @@ namespace HtmlTableToCsvScrapper
                     if (cellTags.Contains(desc.Name))
                     {
                         var ind = currCells.Count;
-                        // If a rowspan from an earlier row owns this column, its value is inserted
-                        // before the current cell. This moves the current cell one place to the
-                        // right.
+                        // While a rowspan from an earlier row owns this column, its value is
+                        // inserted before the current cell. This moves the current cell right,
+                        // past every column in a row that such rowspans own.
                         var curr = rowspanned.FirstOrDefault(rs => rs.Index == ind);
 
-                        if (curr != null) currCells.Add(curr.Value);
+                        while (curr != null)
+                        {
+                            currCells.Add(curr.Value);
+                            ind = currCells.Count;
+                            curr = rowspanned.FirstOrDefault(rs => rs.Index == ind);
+                        }
 
                         var val = string.Format("\"{0}\"", desc.InnerText.Trim());
                         currCells.Add(val);
