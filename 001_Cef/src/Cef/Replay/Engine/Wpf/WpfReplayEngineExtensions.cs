@@ -56,6 +56,9 @@ namespace Cef.Replay.Engine.Wpf
             else if (keyCode == (int)Keys.Oem7) found = '²';
             else if (keyCode == (int)Keys.Oem8) found = shiftPressed ? '§' : '!';
             else if (keyCode == (int)Keys.Oem102) found = shiftPressed ? '>' : '<';
+            // Navigation, editing and function keys type nothing: their raw casts would read as
+            // punctuation ('!' for PageUp, '$' for Home) or letters ('p' for F1).
+            else if (keyCode >= (int)Keys.PageUp && keyCode <= (int)Keys.Help || keyCode >= (int)Keys.F1 && keyCode <= (int)Keys.F24) found = '\0';
 
             return found;
         }
@@ -68,8 +71,8 @@ namespace Cef.Replay.Engine.Wpf
             var c = keyCode.ToChar();
 
             // Return is excluded even though its char counts as whitespace, and arrow keys and
-            // Delete are excluded even when their cast char reads as punctuation; the symbol test
-            // is applied on its own without those exclusions.
+            // Delete are excluded as well (ToChar already gives them no character); the symbol
+            // test is applied on its own without those exclusions.
             return char.IsLetterOrDigit(c)
                 || keyCode != (int)Keys.Return && char.IsWhiteSpace(c)
                 || !(keyCode >= (int)Keys.Left && keyCode <= (int)Keys.Down || keyCode == (int)Keys.Delete) && char.IsPunctuation(c) || char.IsSymbol(c);
