@@ -29,6 +29,25 @@ public class CefEngineTests
         Assert.Equal(new[] { "\"x\"", "\"y\"" }, csv);
     }
 
+    [Fact]
+    public void TableToCsvTakesARowWithoutCellsAndNoRowsAtAll()
+    {
+        Assert.Equal(new[] { "\"a\";\"b\"" }, HtmlTableToCsvConverter.Convert("<table><tr><td>a</td><td>b</td></tr><tr></tr></table>", ";").ToList());
+        Assert.Empty(HtmlTableToCsvConverter.Convert("<p>no table</p>", ";"));
+    }
+
+    [Fact]
+    public void TableToCsvKeepsRowspansThatFollowOtherRowspansInTheirColumns()
+    {
+        // The second row's rowspan cell sits in column 2, after the first row's rowspan in column 1.
+        var csv = HtmlTableToCsvConverter.Convert(
+            "<table><tr><td rowspan=\"3\">a</td><td>b</td><td>c</td></tr>" +
+            "<tr><td rowspan=\"2\">d</td><td>e</td></tr>" +
+            "<tr><td>f</td></tr></table>", ";").ToList();
+
+        Assert.Equal(new[] { "\"a\";\"b\";\"c\"", "\"a\";\"d\";\"e\"", "\"a\";\"d\";\"f\"" }, csv);
+    }
+
     // Windows key codes: A 65, D1 49, D5 53, NumPad7 103, Oemcomma 188, Space 32, Return 13, Left 37, Delete 46.
     [Fact]
     public void KeyCodesGiveTheCharactersOfTheFrenchLayout()
@@ -47,10 +66,18 @@ public class CefEngineTests
         Assert.True(65.IsChar());
         Assert.True(32.IsChar());
         Assert.True(53.IsChar());
-        // Return is white space, Delete reads as '.', Left as '%': none of them types a character.
+        // Return is white space, Delete and Left give '\0': none of them types a character.
         Assert.False(13.IsChar());
         Assert.False(46.IsChar());
         Assert.False(37.IsChar());
+
+        // PageUp 33, PageDown 34, End 35, Home 36, Left 37, Down 40, Insert 45, Delete 46, F1 112, F11 122,
+        // F12 123: no character either from ToChar, whose char the replay sends with the key.
+        foreach (var keyCode in new[] { 33, 34, 35, 36, 37, 40, 45, 46, 112, 113, 122, 123 })
+        {
+            Assert.False(keyCode.IsChar(), "key code " + keyCode);
+            Assert.False(char.IsLetterOrDigit(keyCode.ToChar()) || char.IsPunctuation(keyCode.ToChar()) || char.IsSymbol(keyCode.ToChar()), "key code " + keyCode);
+        }
     }
 
     [Fact]
