@@ -124,11 +124,11 @@ namespace Cef.Replay.Engine.Wpf
             if (this.Browser == null)
                 return string.Empty;
 
-            // Returns an empty string when the focused element has no value. When the script
-            // fails, the error message is returned in place of a value.
+            // Returns an empty string when the focused element has no value, and also when the
+            // script fails, so no error message is recorded as a value.
             var task = this.Browser.EvaluateScriptAsync("(function() { return (document.activeElement && document.activeElement.value) ? document.activeElement.value : ''; })();");
             task.Wait();
-            string value = (task.IsFaulted || !task.Result.Success) ? task.Result.Message : task.Result.Result.ToString();
+            string value = (task.IsFaulted || !task.Result.Success) ? string.Empty : task.Result.Result.ToString();
             return value;
         }
 
@@ -169,13 +169,18 @@ namespace Cef.Replay.Engine.Wpf
             // selection.
             if (_selectboxProcessing)
             {
-                if (charCommand.KeyCode == (int)System.Windows.Forms.Keys.Return)
+                if (charCommand.KeyCode == (int)System.Windows.Forms.Keys.Return && _selectboxBuffer != null)
                 {
+                    // The buffer is taken on the UI thread, so a second Return or a mouse-up
+                    // arriving before the value is read finds none and cannot complete it again.
+                    var selectboxBuffer = _selectboxBuffer;
+                    this._selectboxBuffer = null;
+
                     // EvaluateScriptAsync is waited on synchronously, so the value is read off the
                     // UI thread. The result is then marshalled back before recording.
                     Task.Factory.StartNew(() =>
                     {
-                        _selectboxBuffer.Value = this.GetActiveElementValue();
+                        selectboxBuffer.Value = this.GetActiveElementValue();
 
                         // 무조건 RecordCommand는 UI쓰레드임
                         Application.Current.Dispatcher.Invoke(() =>
@@ -183,10 +188,9 @@ namespace Cef.Replay.Engine.Wpf
                             // This is not a MouseCommand, so the duplicate-position filter below
                             // will not drop the next mouse event.
                             this._selectboxProcessingLastCommand = charCommand;
-                            this.RecordCommandInternal(_selectboxBuffer);
+                            this.RecordCommandInternal(selectboxBuffer);
 
                             this._selectboxProcessing = false;
-                            this._selectboxBuffer = null;
                         });
                     });
                 }
@@ -327,7 +331,8 @@ namespace Cef.Replay.Engine.Wpf
             // A NavigateCommand is stored only at this point; the dispatch below skips it.
             if (this[0] == null) {
                 if (!(command is NavigateCommand)) {
-                    base.RecordCommand(new NavigateCommand() { Url = Browser == null ? string.Empty : Browser.Address });
+                    // Recorded internally so the first elapsed-time wait counts from here.
+                    this.RecordCommandInternal(new NavigateCommand() { Url = Browser == null ? string.Empty : Browser.Address });
                 }
                 else {
                     this.RecordCommandInternal(command);
