@@ -167,9 +167,9 @@ namespace Cef.Replay.Engine.Wpf
 
                     #endregion
 
-                    // When both sizes are zero, nothing is written, but the path is still
+                    // When either size is zero, nothing is written, but the path is still
                     // returned.
-                    if (renderHeight > 0 || renderWidth > 0)
+                    if (renderHeight > 0 && renderWidth > 0)
                     {
                         Application.Current.Dispatcher.Invoke(delegate
                         {
@@ -199,10 +199,9 @@ namespace Cef.Replay.Engine.Wpf
                                 // order to attach metadata.
                                 PngBitmapDecoder decoder = new PngBitmapDecoder(fs, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.None);
                                 InPlaceBitmapMetadataWriter writer = decoder.Frames[0].CreateInPlaceBitmapMetadataWriter();
-                                if (writer.TrySave())
-                                {
-                                    writer.DateTaken = DateTime.Today.ToString("MM/dd/yyyy");
-                                }
+                                // The date is set first: TrySave writes what the writer holds.
+                                writer.DateTaken = DateTime.Today.ToString("MM/dd/yyyy");
+                                writer.TrySave();
                                 #endregion
                             }
                         });
@@ -250,10 +249,9 @@ namespace Cef.Replay.Engine.Wpf
                 #region Set image Metadata
                 PngBitmapDecoder decoder = new PngBitmapDecoder(fs, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.None);
                 InPlaceBitmapMetadataWriter writer = decoder.Frames[0].CreateInPlaceBitmapMetadataWriter();
-                if (writer.TrySave())
-                {
-                    writer.DateTaken = DateTime.Today.ToString("MM/dd/yyyy");
-                }
+                // The date is set first: TrySave writes what the writer holds.
+                writer.DateTaken = DateTime.Today.ToString("MM/dd/yyyy");
+                writer.TrySave();
                 #endregion
                 
             }
@@ -280,9 +278,11 @@ namespace Cef.Replay.Engine.Wpf
                     }
                     var address = GetAddress(chromium);
 
-                    if (address.StartsWith("file://", StringComparison.OrdinalIgnoreCase))
+                    // Only a local PNG or JPG image is copied as it is; a local page is captured.
+                    if (address.StartsWith("file://", StringComparison.OrdinalIgnoreCase) && (address.EndsWith(".png", StringComparison.OrdinalIgnoreCase) || address.EndsWith(".jpg", StringComparison.OrdinalIgnoreCase)))
                     {
                         address = address.Replace("file:///", string.Empty);
+                        address = address.Replace("%20", " ");
                         File.Copy(address, outputFilePath);
                     }
                     else
@@ -318,6 +318,7 @@ namespace Cef.Replay.Engine.Wpf
                         });
 
                         var waitHandle = new System.Threading.AutoResetEvent(false);
+                        Exception paintError = null;
                         // The capture waits for the third Paint after subscribing, so the frame
                         // that gets saved is one drawn after the resize below.
                         int renderCount = 3;
@@ -330,7 +331,15 @@ namespace Cef.Replay.Engine.Wpf
                                 // Unsubscribes before writing the file so that later paints cannot
                                 // decrement the count again.
                                 chromium.Paint -= renderingHandler;
-                                GenerateFullPageBitmap(args, outputFilePath);
+                                // A failure is handed to the waiting task, which always wakes up.
+                                try
+                                {
+                                    GenerateFullPageBitmap(args, outputFilePath);
+                                }
+                                catch (Exception ex)
+                                {
+                                    paintError = ex;
+                                }
                                 waitHandle.Set();
                             }
                         };
@@ -343,9 +352,11 @@ namespace Cef.Replay.Engine.Wpf
                             if (height > actualHeight) chromium.Height = height;
                         });
 
-                        // Blocks until three Paint events have arrived. There is no timeout.
-                        waitHandle.WaitOne();
-                        waitHandle.Dispose();
+                        // Blocks until three Paint events have arrived, or for at most 5 s: a page
+                        // that already fits is not resized and may not paint again. Then no file
+                        // is written; the handle is left to a paint that may still be running.
+                        if (waitHandle.WaitOne(5000)) waitHandle.Dispose();
+                        else chromium.Paint -= renderingHandler;
                         visibleHeight = actualHeight;
 
                         Application.Current.Dispatcher.Invoke(delegate
@@ -355,6 +366,7 @@ namespace Cef.Replay.Engine.Wpf
                             if (height > actualHeight) chromium.ClearValue(FrameworkElement.HeightProperty);
                             if (width > actualWidth) chromium.ClearValue(FrameworkElement.WidthProperty);
                         });
+                        if (paintError != null) throw paintError;
                     }
 
                     if (File.Exists(outputFilePath))
