@@ -18,7 +18,7 @@ public sealed class PipeClientTests : IDisposable
     const int T = 5000;
     const string NoApp = "No application found or created";
 
-    // The recorder's side of the scripting pipe, written as 007's RecorderPipeServer.PipeThread
+    // The recorder's side of the scripting pipe, written as RecorderPipeServer.PipeThread
     // writes it: each line "command|parameter" gets "command|parameter" back, or
     // "command|parameter|code|message" when the reply function gives "code|message"; an empty
     // line or "Close" ends the session.
@@ -33,7 +33,7 @@ public sealed class PipeClientTests : IDisposable
             _thread = new Thread(() =>
             {
                 try { Serve(pipeName(), reply); }
-                catch (ObjectDisposedException) { } // the writer flushes a pipe its reader closed; 007 logs it too
+                catch (ObjectDisposedException) { } // the writer flushes a pipe its reader closed; the recorder logs it too
                 catch (Exception ex) { _error = ex; }
             }) { IsBackground = true };
             _thread.Start();
