@@ -1,8 +1,6 @@
-using Cef.Replay.Model.Extensions;
 using Newtonsoft.Json;
 using System.ComponentModel;
 using System.Diagnostics;
-using System.IO;
 
 namespace Cef.Replay.Model
 {

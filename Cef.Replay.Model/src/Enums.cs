@@ -1,5 +1,3 @@
-using System;
-
 namespace Cef.Replay.Model {
     /// <summary>
     /// Values start at 1, so a default or zero value matches neither member and needs handling

@@ -1,4 +1,3 @@
-using Cef.Replay.Model.Extensions;
 using Newtonsoft.Json;
 using System;
 using System.ComponentModel;
@@ -11,7 +10,7 @@ namespace Cef.Replay.Model
     /// Moves the mouse relative to a matched image. The "Move" and "MoveRelative" type names both
     /// load into this class.
     /// </summary>
-    [DebuggerDisplay("Image = {Image}, Confindence = {ConfidenceLevel}, MouseMoveMode = {MoveMode}")]
+    [DebuggerDisplay("Image = {Image}, Confidence = {ConfidenceLevel}, MouseMoveMode = {MoveMode}")]
     public class MouseMoveCommand : RecordCommand
     {
         public MouseMoveCommand() {

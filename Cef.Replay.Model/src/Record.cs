@@ -1,4 +1,3 @@
-using Cef.Replay.Model.Extensions;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -19,11 +18,11 @@ namespace Cef.Replay.Model
         /// </summary>
         public RecordCommand Create(Type objectType, Newtonsoft.Json.Linq.JObject jObject)
         {
-            var t = jObject["Type"];
+            var typeToken = jObject["Type"];
 
-            if (t != null)
+            if (typeToken != null)
             {
-                switch (t.ToString())
+                switch (typeToken.ToString())
                 {
                     case "Parameter":
                         return new ParameterCommand();

@@ -1,4 +1,3 @@
-using Cef.Replay.Model.Extensions;
 using Newtonsoft.Json;
 using System;
 using System.Diagnostics;
