@@ -103,9 +103,9 @@ namespace Cef.Replay.Engine
                 return;
         }
 
-        protected virtual void PlayJavascriptCommand(JavascriptCommand typeCommand)
+        protected virtual void PlayJavascriptCommand(JavascriptCommand javascriptCommand)
         {
-            if (typeCommand == null)
+            if (javascriptCommand == null)
                 return;
         }
 

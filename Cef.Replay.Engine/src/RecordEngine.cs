@@ -1,7 +1,6 @@
 using Cef.Replay.Model;
 using System;
 using System.Collections.Generic;
-using System.Linq;
 
 namespace Cef.Replay.Engine
 {
@@ -49,11 +48,11 @@ namespace Cef.Replay.Engine
         {
             // Iterates over a copy so the list can shrink inside the loop; one CommandRemoved
             // event is raised per command, in list order.
-            foreach (IRecordCommand _tmpCommand in _commands.ToArray())
+            foreach (IRecordCommand command in _commands.ToArray())
             {
-                _commands.Remove(_tmpCommand);
+                _commands.Remove(command);
 
-                RaiseCommandRemoved(new RecordEngineEventArgs(_tmpCommand));
+                RaiseCommandRemoved(new RecordEngineEventArgs(command));
             }
         }
 

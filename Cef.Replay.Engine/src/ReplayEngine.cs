@@ -2,7 +2,6 @@ using Cef.Replay.Model;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using System.Timers;
 
@@ -25,7 +24,7 @@ namespace Cef.Replay.Engine
     /// </summary>
     public abstract class ReplayEngine : IReplayEngine, IDisposable
     {
-    private System.Collections.Generic.Dictionary<string, object> _parameters = new System.Collections.Generic.Dictionary<string, object>(0);
+    private Dictionary<string, object> _parameters = new Dictionary<string, object>(0);
     private IRecord _record;
     private Timer _playTimer;
     private int _playIndex = 0;
@@ -84,35 +83,35 @@ namespace Cef.Replay.Engine
 
             // Past the end (an empty record, or a shorter record set while paused) nothing is
             // left to play, so playback stops.
-            var _tmpCommand = _playCommands.Length > _playIndex ? _playCommands[_playIndex] : null;
+            var command = _playCommands.Length > _playIndex ? _playCommands[_playIndex] : null;
 
-            if (_tmpCommand == null)
+            if (command == null)
             {
                 Stop();
                 return;
             }
 
-            RaisePlayingCommand(_tmpCommand);
+            RaisePlayingCommand(command);
 
-            if (_tmpCommand is WaitCommand)
+            if (command is WaitCommand)
             {
                 // delay is computed but the wait below uses the command's own Delay value, not
                 // this one.
-                var delay = Math.Max((_tmpCommand as WaitCommand).Delay, 1);
+                var delay = Math.Max((command as WaitCommand).Delay, 1);
                 if (delay < 100)
                     delay = 1;
-                Task.Delay((_tmpCommand as WaitCommand).Delay).Wait();
+                Task.Delay((command as WaitCommand).Delay).Wait();
                 // Later commands are spaced by PlayInterval plus one millisecond, so an interval
                 // of 0 still gives 1 ms.
                 if (_playTimer != null) _playTimer.Interval = 1 + PlayInterval;
             }
             else
             {
-                PlayCommand(_tmpCommand);
+                PlayCommand(command);
                 if (_playTimer != null) _playTimer.Interval = 1 + PlayInterval;
             }
 
-            RaiseCommandPlayed(_tmpCommand);
+            RaiseCommandPlayed(command);
 
             // In single-command mode the index jumps past the end so the next lookup finds nothing
             // and playback stops.
@@ -127,14 +126,14 @@ namespace Cef.Replay.Engine
 
             // Null here means the end of the list; the timer stays off and Stop resets the index
             // to 0. After a Pause during the command it stays off too, until Continue.
-            var _tmpNextCommand = _playCommands.Length > _playIndex ? _playCommands[_playIndex] : null;
+            var nextCommand = _playCommands.Length > _playIndex ? _playCommands[_playIndex] : null;
 
-            if (IsPlaying && _playTimer != null && _tmpNextCommand != null)
+            if (IsPlaying && _playTimer != null && nextCommand != null)
             {
                 _playTimer.Enabled = true;
             }
 
-            if (_tmpNextCommand == null)
+            if (nextCommand == null)
                 Stop();
         }
 
@@ -201,10 +200,10 @@ namespace Cef.Replay.Engine
             // index.
             if (command != null)
             {
-                var _tmpIndex = Array.IndexOf(_playCommands, command);
+                var index = Array.IndexOf(_playCommands, command);
 
-                if (_tmpIndex != -1)
-                    _playIndex = _tmpIndex;
+                if (index != -1)
+                    _playIndex = index;
             }
 
             IsPlaying = true;
@@ -256,8 +255,8 @@ namespace Cef.Replay.Engine
                 {
                     // The commands are copied to an array, so later changes to the record do not
                     // affect the list being played.
-                    _playCommands = (from _command in _record.Commands
-                                     select _command).ToArray();
+                    _playCommands = (from command in _record.Commands
+                                     select command).ToArray();
                 }
             }
         }
