@@ -69,8 +69,8 @@ namespace Cef.MyRecorder.Pipe.Client
                 var pipeNameInfo = File.ReadAllLines(file).LastOrDefault();
                 if (!string.IsNullOrWhiteSpace(pipeNameInfo))
                 {
-                    var pi = pipeNameInfo.Split(',');
-                    result = new Tuple<int, string>(int.Parse(pi[0]), pi[1]);
+                    var parts = pipeNameInfo.Split(',');
+                    result = new Tuple<int, string>(int.Parse(parts[0]), parts[1]);
                 }
             }
 
@@ -486,14 +486,11 @@ namespace Cef.MyRecorder.Pipe.Client
             // request value, so two plays of the same script would otherwise share one reply
             // entry.
             var internalId = Guid.NewGuid().ToString().Replace("-", string.Empty).Substring(0, 8);
-            RecorderPipeRequest request,
-                request2 = new RecorderPipeRequest
-                {
-                    Command = "Play",
-                    Parameter = script + internalId + '\x01' + commandIndex + '\x01' + continueReplayFromIndex.ToString()
-                };
-
-            request = request2;
+            var request = new RecorderPipeRequest
+            {
+                Command = "Play",
+                Parameter = script + internalId + '\x01' + commandIndex + '\x01' + continueReplayFromIndex.ToString()
+            };
 
             _lastCreatedContext.Requests.Enqueue(request);
 
@@ -505,7 +502,7 @@ namespace Cef.MyRecorder.Pipe.Client
             }
             else
             {
-                var responseStr = string.Empty;
+                string responseStr;
 
                 // A missing or empty reply leaves ErrorCode at 0, so the call still reports
                 // success.
@@ -590,7 +587,7 @@ namespace Cef.MyRecorder.Pipe.Client
             }
             else
             {
-                string responseStr = string.Empty;
+                string responseStr;
 
                 _lastCreatedContext.Responses.TryGetValue(request, out responseStr);
                 if (!string.IsNullOrWhiteSpace(responseStr))
@@ -647,7 +644,7 @@ namespace Cef.MyRecorder.Pipe.Client
             }
             else
             {
-                string responseStr = string.Empty;
+                string responseStr;
 
                 _lastCreatedContext.Responses.TryGetValue(request, out responseStr);
                 if (!string.IsNullOrWhiteSpace(responseStr))
@@ -688,15 +685,11 @@ namespace Cef.MyRecorder.Pipe.Client
                 return false;
             }
 
-            RecorderPipeRequest request;
-
-            var request2 = new RecorderPipeRequest
+            var request = new RecorderPipeRequest
             {
                 Command = "extractImage",
                 Parameter = imageFilePath + '\x01' + confidenceLevel + '\x01' + position + '\x01' + type + '\x01' + language,
             };
-
-            request = request2;
 
             _lastCreatedContext.Requests.Enqueue(request);
 

@@ -1,7 +1,6 @@
 using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.IO.Pipes;
-using System.Runtime.CompilerServices;
 
 namespace Cef.MyRecorder.Pipe.Client
 {
