@@ -152,14 +152,14 @@ namespace Cef.MyRecorder.Pipe.ComHelper
             {
                 return -1;
             }
-            var position = 0;
+            Int32 count;
             // On failure this returns -1 rather than the client's error code, so a failed search
             // cannot be told apart from a missing client.
-            if (!_pipeClient.SearchImage(imageFilePath: imageFilePath, confidenceLevel: confidenceLevel, count: out position, timeout: timeout * 1000))
+            if (!_pipeClient.SearchImage(imageFilePath: imageFilePath, confidenceLevel: confidenceLevel, count: out count, timeout: timeout * 1000))
             {
                 return -1;
             }
-            return position;
+            return count;
         }
 
         [ComVisible(true)]
@@ -193,18 +193,18 @@ namespace Cef.MyRecorder.Pipe.ComHelper
             {
                 return -1;
             }
-            String rtn;
+            String extractResult;
 
-            if (_pipeClient.ExtractImage(imageFilePath, confidenceLevel, position, type, language, out rtn, timeout: timeout*1000))
+            if (_pipeClient.ExtractImage(imageFilePath, confidenceLevel, position, type, language, out extractResult, timeout: timeout*1000))
             {
                 // The raw text is appended before counting, so the caller's buffer receives it
                 // even when it is blank.
-                result.Append(rtn);
-                if (!String.IsNullOrWhiteSpace(rtn))
+                result.Append(extractResult);
+                if (!String.IsNullOrWhiteSpace(extractResult))
                 {
                     // The count is the number of pieces after splitting on '['. For example,
                     // "a[b[c" gives 3, and text with no '[' gives 1.
-                    return rtn.Split('[').Length;
+                    return extractResult.Split('[').Length;
                 }
                 return 0;
             }
