@@ -1,6 +1,3 @@
-using System;
-using System.IO;
-using System.Linq;
 using System.Runtime.InteropServices;
 using System.Text;
 using Cef.MyRecorder.Pipe.Client;
@@ -146,13 +143,13 @@ namespace Cef.MyRecorder.Pipe.ComHelper
             if (string.IsNullOrWhiteSpace(RecorderApplicationPath) || _pipeClient == null)
                 return -1;
 
-            int returnValue = 0;
+            int count;
             // A failed search returns -1 rather than the client's error code. On success, the
             // value reported by the client is returned.
-            if (!_pipeClient.SearchImage(imageFilePath, confidenceLevel, out returnValue, null, timeout * 1000))
+            if (!_pipeClient.SearchImage(imageFilePath, confidenceLevel, out count, null, timeout * 1000))
                 return -1;
             else
-                return returnValue;
+                return count;
         }
 
         [ComVisible(true)]
@@ -181,13 +178,13 @@ namespace Cef.MyRecorder.Pipe.ComHelper
             if (string.IsNullOrWhiteSpace(RecorderApplicationPath) || _pipeClient == null)
                 return -1;
 
-            string extractResult = string.Empty;
+            string extractResult;
             if (_pipeClient.ExtractImage(imageFilePath, confidenceLevel, position, type, language, out extractResult, null, timeout * 1000))
             {
                 // The text is appended, so anything already in the caller's builder is kept.
                 result.Append(extractResult);
                 if (!string.IsNullOrWhiteSpace(extractResult))
-                    return extractResult.Split(new char[1] { '[' }).Length;
+                    return extractResult.Split('[').Length;
                 else
                     return 0;
             }
