@@ -1,8 +1,6 @@
 using Cef.Desktop.ViewModel;
 using System;
 using System.Windows;
-using System.Windows.Controls;
-using System.Windows.Media.Effects;
 
 namespace Cef.Desktop.View
 {

@@ -1,6 +1,5 @@
 using Cef.Replay.Model;
 using System;
-using System.Drawing;
 
 namespace Cef.Desktop.View
 {

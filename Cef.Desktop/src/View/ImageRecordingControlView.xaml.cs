@@ -1,16 +1,10 @@
 using Cef.Desktop.ViewModel;
-using Cef.Replay.Model;
-using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Controls.Primitives;
 using System.Windows.Documents;
 using System.Windows.Media;
 using System.Windows.Input;
-using Microsoft.Win32;
 using System;
-using System.Windows.Threading;
-using CefImaging;
 using Cef.MyRecorder.View;
 
 namespace Cef.Desktop.View

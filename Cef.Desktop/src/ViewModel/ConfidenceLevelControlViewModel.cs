@@ -1,11 +1,9 @@
 using Cef.Desktop.Service;
-using Cef.Desktop.ViewModel;
 using Cef.Replay.Model;
 using CefImaging;
 using GalaSoft.MvvmLight.Command;
 using System;
 using System.Collections.ObjectModel;
-using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Windows;
