@@ -104,12 +104,12 @@ namespace Cef.Desktop.ViewModel
 
             var imageDirectory = DesktopServiceLocator.ApplicationConfigurationService.GetImageDirectory(true);
 
-            string sdpi = "";
+            string dpiSuffix = "";
             // The DPI goes into the name only when it differs from 96, for example "_dpi_144".
             if (dpiX != 96)
-                sdpi = "_dpi_" + dpiX.ToString();
+                dpiSuffix = "_dpi_" + dpiX.ToString();
 
-            var screenshotName = String.Format("desktop_{0:yyyyMMdd}_{0:HHmmssfff}", DateTime.Now) + sdpi + ".png";
+            var screenshotName = String.Format("desktop_{0:yyyyMMdd}_{0:HHmmssfff}", DateTime.Now) + dpiSuffix + ".png";
             var screenshotPath = Path.Combine(imageDirectory, screenshotName);
             if (File.Exists(screenshotPath))
                 return screenshotPath;
