@@ -16,14 +16,14 @@ namespace Cef.Desktop.View
             // Whenever the button gains focus, focus goes to the nearest focusable ancestor, so
             // the button never keeps focus and never shows a focus rectangle.
             AssociatedObject.GotFocus += (sender, args) => {
-                FrameworkElement NextControl = (FrameworkElement)AssociatedObject.Parent;
-                // The walk stops at the first focusable parent. If none exists, NextControl ends
+                FrameworkElement nextControl = (FrameworkElement)AssociatedObject.Parent;
+                // The walk stops at the first focusable parent. If none exists, nextControl ends
                 // up null and the scope's focused element is cleared.
-                while (NextControl != null && !NextControl.Focusable)
+                while (nextControl != null && !nextControl.Focusable)
                 {
-                    NextControl = (FrameworkElement)NextControl.Parent;
+                    nextControl = (FrameworkElement)nextControl.Parent;
                 }
-                FocusManager.SetFocusedElement(FocusManager.GetFocusScope(AssociatedObject), NextControl);
+                FocusManager.SetFocusedElement(FocusManager.GetFocusScope(AssociatedObject), nextControl);
             };
 
             base.OnAttached();
