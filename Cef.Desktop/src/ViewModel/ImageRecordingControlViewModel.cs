@@ -44,8 +44,8 @@ namespace Cef.Desktop.ViewModel
 
         public ImageRecordingControlViewModel()
         {
-            // Commands are created before any Selected* property is set below, because those
-            // setters call RaiseCanExecuteChanged on AddCommand and AddKeyCommand.
+            // Commands are created before any Selected* property is set below, because the
+            // SelectedAction setter calls RaiseCanExecuteChanged on AddCommand.
             AddCommand = new RelayCommand(Add, CanAdd);
             AddKeyCommand = new RelayCommand(AddKey);
             StopRecordCommand = new RelayCommand(StopRecord);
