@@ -3,7 +3,6 @@ using System.Windows;
 using System;
 using Microsoft.VisualBasic.FileIO;
 using System.Collections.Generic;
-using HtmlTableToCsvScrapper;
 
 /// <summary>
 /// Process-wide state shared by the macro player. Every field is static, so any value set in one

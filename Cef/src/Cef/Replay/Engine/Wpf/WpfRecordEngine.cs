@@ -1,9 +1,7 @@
 namespace Cef.Replay.Engine.Wpf
 {
-    using CefImaging;
     using CefSharp;
     using CefSharp.Wpf;
-    using HtmlAgilityPack;
     using System;
     using System.IO;
     using System.Linq;

@@ -1,17 +1,8 @@
 using System;
 using System.Collections.Generic;
-using System.Drawing;
-using System.Linq;
 using System.Windows;
-using System.Windows.Automation;
 using Cef.Replay.Model;
-using CefSharp;
-using CefSharp.Wpf;
-using HtmlAgilityPack;
 using CefImaging;
-using System.Windows.Resources;
-using Microsoft.VisualBasic;
-using System.Runtime;
 using Keys = System.Windows.Forms.Keys;
 
 namespace Cef.Replay.Engine.Wpf
