@@ -42,7 +42,7 @@ namespace HtmlTableToCsvScrapper
             var allTrs = htmlDocument.DocumentNode.Descendants("tr");
             // The widest row, counting only direct td/th children. Shorter rows are padded up to
             // this width. A row without direct cells counts as 0, and no rows at all give 0.
-            var columnCountMax = allTrs.Max(tr => (int?)tr.SelectNodes("td|th")?.Count) ?? 0;
+            var columnCountMax = allTrs.Max(tr => tr.SelectNodes("td|th")?.Count) ?? 0;
             var rowspanned = new List<RowSpan>();
 
             foreach (var tr in allTrs)
@@ -73,7 +73,7 @@ namespace HtmlTableToCsvScrapper
                         var attrColspan = desc.Attributes["colspan"];
                         if (attrColspan != null)
                         {
-                            var num = 0;
+                            int num;
                             int.TryParse(attrColspan.Value, out num);
 
                             // A colspan of 3 adds two empty cells after the value. A missing or
@@ -88,7 +88,7 @@ namespace HtmlTableToCsvScrapper
                         var attrRowspan = desc.Attributes["rowspan"];
                         if (attrRowspan != null)
                         {
-                            var num = 0;
+                            int num;
                             int.TryParse(attrRowspan.Value, out num);
 
                             rowspanned.Add(new RowSpan(val, ind, num));
@@ -130,8 +130,7 @@ namespace HtmlTableToCsvScrapper
             if (rows.All(l => l.First() == "\"\""))
                 rows.ForEach(l => l.RemoveAt(0));
 
-            var csvList = rows.Select(l => string.Join(csvSeparator, l));
-            return csvList;
+            return rows.Select(l => string.Join(csvSeparator, l));
         }
     }
 }

@@ -750,8 +750,7 @@ namespace Cef.Replay.Engine.Wpf
         {
             if (host == null) return;
             char typedChar = charCode.ToChar(uppercase);
-            bool isChar = charCode.IsChar();
-            if (isChar) 
+            if (charCode.IsChar()) 
             {
                 
                 if (!uppercase) typedChar = typedChar.ToString().ToLower()[0];
@@ -777,7 +776,7 @@ namespace Cef.Replay.Engine.Wpf
             foreach (char c in text)
             {
                 // Sends only WM_CHAR, so text is inserted without key-down or key-up events.
-                host.SendKeyEvent(WM_CHAR, (int)c, 0);
+                host.SendKeyEvent(WM_CHAR, c, 0);
             }
         }
 

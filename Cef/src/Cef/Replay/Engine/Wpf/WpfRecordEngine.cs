@@ -126,8 +126,7 @@ namespace Cef.Replay.Engine.Wpf
             // script fails, so no error message is recorded as a value.
             var task = this.Browser.EvaluateScriptAsync("(function() { return (document.activeElement && document.activeElement.value) ? document.activeElement.value : ''; })();");
             task.Wait();
-            string value = (task.IsFaulted || !task.Result.Success) ? string.Empty : task.Result.Result.ToString();
-            return value;
+            return (task.IsFaulted || !task.Result.Success) ? string.Empty : task.Result.Result.ToString();
         }
 
         /// <summary>
