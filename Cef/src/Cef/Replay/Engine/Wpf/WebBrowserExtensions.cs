@@ -560,7 +560,7 @@ namespace Cef.Replay.Engine.Wpf
             {
                 command.WindowWidth = 1200;
                 command.WindowHeight = 900;
-                command.WindowState = 0;
+                command.WindowState = (int)WindowState.Normal;
                 command.BrowserWidth = 888;
                 command.BrowserHeight = 800;
             }
@@ -576,7 +576,7 @@ namespace Cef.Replay.Engine.Wpf
             {
                 // The width and height are applied only when the window is not maximized. Browser
                 // width and height are not restored here.
-                if (command.WindowState == 2) //Maximized
+                if (command.WindowState == (int)WindowState.Maximized)
                 {
                     window.WindowState = WindowState.Maximized;
                 }

@@ -19,16 +19,16 @@ namespace Cef.Replay.Engine.Wpf
 
             // Top-row digit keys follow the French layout: unshifted they type a symbol or
             // accented letter, and only with shift do they type the digit.
-            if (keyCode == 48) found = shiftPressed ? '0' : 'à';
-            else if (keyCode == 49) found = shiftPressed ? '1' : '&';
-            else if (keyCode == 50) found = shiftPressed ? '2' : 'é';
-            else if (keyCode == 51) found = shiftPressed ? '3' : '"';
-            else if (keyCode == 52) found = shiftPressed ? '4' : '\'';
-            else if (keyCode == 53) found = shiftPressed ? '5' : '(';
-            else if (keyCode == 54) found = shiftPressed ? '6' : '-';
-            else if (keyCode == 55) found = shiftPressed ? '7' : 'è';
-            else if (keyCode == 56) found = shiftPressed ? '8' : '_';
-            else if (keyCode == 57) found = shiftPressed ? '9' : 'ç';
+            if (keyCode == (int)Keys.D0) found = shiftPressed ? '0' : 'à';
+            else if (keyCode == (int)Keys.D1) found = shiftPressed ? '1' : '&';
+            else if (keyCode == (int)Keys.D2) found = shiftPressed ? '2' : 'é';
+            else if (keyCode == (int)Keys.D3) found = shiftPressed ? '3' : '"';
+            else if (keyCode == (int)Keys.D4) found = shiftPressed ? '4' : '\'';
+            else if (keyCode == (int)Keys.D5) found = shiftPressed ? '5' : '(';
+            else if (keyCode == (int)Keys.D6) found = shiftPressed ? '6' : '-';
+            else if (keyCode == (int)Keys.D7) found = shiftPressed ? '7' : 'è';
+            else if (keyCode == (int)Keys.D8) found = shiftPressed ? '8' : '_';
+            else if (keyCode == (int)Keys.D9) found = shiftPressed ? '9' : 'ç';
             else if (keyCode >= (int)Keys.NumPad0 && keyCode <= (int)Keys.NumPad9) found = (char)(keyCode - 48);
             else if (keyCode == (int)Keys.Multiply) found = '*';
             else if (keyCode == (int)Keys.Add) found = '+';
