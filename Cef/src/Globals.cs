@@ -87,66 +87,66 @@ public static class Globals {
     /// growing string, so a value that itself contains a later placeholder is expanded too. For
     /// example, gBOX1 = "${!COL1}" ends up as gCOL1's text.
     /// </summary>
-    public static string ParseVars(string sss) {
+    public static string ParseVars(string text) {
         // Fast exit: text with no "${" cannot hold any placeholder, so it is returned unchanged.
-        if (!sss.Contains("${"))
-            return sss;
+        if (!text.Contains("${"))
+            return text;
 
-        sss = sss.Replace("${!JSRESULT}", gJSRESULT);
+        text = text.Replace("${!JSRESULT}", gJSRESULT);
 
-        sss = sss.Replace("${!BOX1}", gBOX1);
-        sss = sss.Replace("${!BOX2}", gBOX2);
-        sss = sss.Replace("${!BOX3}", gBOX3);
-        sss = sss.Replace("${!BOX4}", gBOX4);
-        sss = sss.Replace("${!BOX5}", gBOX5);
-        sss = sss.Replace("${!BOX6}", gBOX6);
-        sss = sss.Replace("${!BOX7}", gBOX7);
-        sss = sss.Replace("${!BOX8}", gBOX8);
-        sss = sss.Replace("${!BOX9}", gBOX9);
+        text = text.Replace("${!BOX1}", gBOX1);
+        text = text.Replace("${!BOX2}", gBOX2);
+        text = text.Replace("${!BOX3}", gBOX3);
+        text = text.Replace("${!BOX4}", gBOX4);
+        text = text.Replace("${!BOX5}", gBOX5);
+        text = text.Replace("${!BOX6}", gBOX6);
+        text = text.Replace("${!BOX7}", gBOX7);
+        text = text.Replace("${!BOX8}", gBOX8);
+        text = text.Replace("${!BOX9}", gBOX9);
 
         // Each pattern includes the closing brace, so ${!COL1} never matches inside ${!COL10}.
-        sss = sss.Replace("${!COL1}", gCOL1);
-        sss = sss.Replace("${!COL2}", gCOL2);
-        sss = sss.Replace("${!COL3}", gCOL3);
+        text = text.Replace("${!COL1}", gCOL1);
+        text = text.Replace("${!COL2}", gCOL2);
+        text = text.Replace("${!COL3}", gCOL3);
 
-        sss = sss.Replace("${!COL4}", gCOL4);
-        sss = sss.Replace("${!COL5}", gCOL5);
-        sss = sss.Replace("${!COL6}", gCOL6);
-        sss = sss.Replace("${!COL7}", gCOL7);
-        sss = sss.Replace("${!COL8}", gCOL8);
-        sss = sss.Replace("${!COL9}", gCOL9);
-        sss = sss.Replace("${!COL10}", gCOL10);
-        sss = sss.Replace("${!COL11}", gCOL11);
-        sss = sss.Replace("${!COL12}", gCOL12);
-        sss = sss.Replace("${!COL13}", gCOL13);
-        sss = sss.Replace("${!COL14}", gCOL14);
-        sss = sss.Replace("${!COL15}", gCOL15);
-        sss = sss.Replace("${!COL16}", gCOL16);
-        sss = sss.Replace("${!COL17}", gCOL17);
-        sss = sss.Replace("${!COL18}", gCOL18);
-        sss = sss.Replace("${!COL19}", gCOL19);
-        sss = sss.Replace("${!COL20}", gCOL20);
+        text = text.Replace("${!COL4}", gCOL4);
+        text = text.Replace("${!COL5}", gCOL5);
+        text = text.Replace("${!COL6}", gCOL6);
+        text = text.Replace("${!COL7}", gCOL7);
+        text = text.Replace("${!COL8}", gCOL8);
+        text = text.Replace("${!COL9}", gCOL9);
+        text = text.Replace("${!COL10}", gCOL10);
+        text = text.Replace("${!COL11}", gCOL11);
+        text = text.Replace("${!COL12}", gCOL12);
+        text = text.Replace("${!COL13}", gCOL13);
+        text = text.Replace("${!COL14}", gCOL14);
+        text = text.Replace("${!COL15}", gCOL15);
+        text = text.Replace("${!COL16}", gCOL16);
+        text = text.Replace("${!COL17}", gCOL17);
+        text = text.Replace("${!COL18}", gCOL18);
+        text = text.Replace("${!COL19}", gCOL19);
+        text = text.Replace("${!COL20}", gCOL20);
 
-        sss = sss.Replace("${!LOOP}", gLOOP.ToString());
+        text = text.Replace("${!LOOP}", gLOOP.ToString());
 
         // A backslash is always appended, so macros can write ${!FOLDER.DOWNLOAD}name without a
         // separator.
-        sss = sss.Replace("${!FOLDER.DOWNLOAD}", FolderDownload.ToString() + @"\");
-        sss = sss.Replace("${!MACRO.NAME}", gCurrentMacro.ToString());
+        text = text.Replace("${!FOLDER.DOWNLOAD}", FolderDownload.ToString() + @"\");
+        text = text.Replace("${!MACRO.NAME}", gCurrentMacro.ToString());
 
-        sss = sss.Replace("${!FILE.UPLOADED}", FileUploaded.ToString());
+        text = text.Replace("${!FILE.UPLOADED}", FileUploaded.ToString());
 
         //paste:
-        if (sss.Contains("${!PASTE}")) {
+        if (text.Contains("${!PASTE}")) {
             var clipcontent = "---clipboard empty---";
 
             if (Clipboard.ContainsText(TextDataFormat.Text))
                 clipcontent = Clipboard.GetText(TextDataFormat.Text);
 
-            sss = sss.Replace("${!PASTE}", clipcontent);
+            text = text.Replace("${!PASTE}", clipcontent);
         }
 
-        return sss;
+        return text;
     }
 
     /// <summary>
