@@ -455,14 +455,14 @@ namespace Cef.Replay.Engine.Wpf
         /// <summary>
         /// The script's result, or its error, goes into ${!JSRESULT}; an error fails the command.
         /// </summary>
-        protected override void PlayJavascriptCommand(JavascriptCommand typeCommand)
+        protected override void PlayJavascriptCommand(JavascriptCommand javascriptCommand)
         {
-            if (typeCommand == null)
+            if (javascriptCommand == null)
                 return;
 
-            Globals.gJSRESULT = Browser.RunJS(ParseVars(typeCommand.JS ?? string.Empty));
+            Globals.gJSRESULT = Browser.RunJS(ParseVars(javascriptCommand.JS ?? string.Empty));
             if (Globals.gJSRESULT != null && Globals.gJSRESULT.StartsWith("ERROR"))
-                Fail(typeCommand, Globals.gJSRESULT);
+                Fail(javascriptCommand, Globals.gJSRESULT);
         }
 
         /// <summary>
