@@ -656,9 +656,9 @@ namespace Cef.Replay.Engine.Wpf
                 {
                     var content = ((Image)chromium.Content);
                     visiblePageHeight = (int)content.RenderSize.Height;
-                    var response2 = chromium.EvaluateScriptAsync("(function() { var doc = (document.body || document.documentElement); return Math.max( doc.scrollHeight, doc.offsetHeight); })();");
-                    response2.Wait();
-                    wholePageHeight = Convert.ToInt32(response2.Result.Result);
+                    var heightResponse = chromium.EvaluateScriptAsync("(function() { var doc = (document.body || document.documentElement); return Math.max( doc.scrollHeight, doc.offsetHeight); })();");
+                    heightResponse.Wait();
+                    wholePageHeight = Convert.ToInt32(heightResponse.Result.Result);
                 });
 
 
@@ -813,15 +813,15 @@ namespace Cef.Replay.Engine.Wpf
                     string sCommand = strB.ToString();
                     // Commands are comma-separated, ignore spaces and case, so "{ tab , enter }"
                     // presses Tab then Enter.
-                    string[] singleCommand = sCommand.Substring(1).Replace(" ", string.Empty).ToUpper().Split(',');
-                    for (int i = 0; i < singleCommand.Length; i++) { singleCommand[i] = Regex.Replace(singleCommand[i], pattern, replacement); }
+                    string[] commands = sCommand.Substring(1).Replace(" ", string.Empty).ToUpper().Split(',');
+                    for (int i = 0; i < commands.Length; i++) { commands[i] = Regex.Replace(commands[i], pattern, replacement); }
                     // If at least one token is a known key, only the known keys are pressed and
                     // the others are dropped. Otherwise the whole brace text is typed literally.
-                    if (singleCommand.Any(cmd => cmd.Equals("BKSP") || cmd.Equals("TAB") || cmd.Equals("LEFT") || cmd.Equals("UP") || cmd.Equals("RIGHT") || cmd.Equals("DOWN") || cmd.Equals("DEL") || cmd.Equals("ENTER")))
+                    if (commands.Any(cmd => cmd.Equals("BKSP") || cmd.Equals("TAB") || cmd.Equals("LEFT") || cmd.Equals("UP") || cmd.Equals("RIGHT") || cmd.Equals("DOWN") || cmd.Equals("DEL") || cmd.Equals("ENTER")))
                     {
-                        foreach (string kb in singleCommand)
+                        foreach (string key in commands)
                         {
-                            switch (kb)
+                            switch (key)
                             {
                                 case "BKSP":
                                     host.SimulateTypeChar((int)TypeChar.BKSP, false);
