@@ -133,7 +133,6 @@ namespace Cef.Replay.Engine.Wpf
                     double actualWidth = 0;
                     double actualHeight = .0;
                     bool isLoading = true;
-                    bool isLoaded = false;
                     // isLoading starts true, so the loop body runs at least once and always reads
                     // the content and its size. It polls every 250 ms while the page is loading
                     // and has no timeout.
@@ -142,7 +141,6 @@ namespace Cef.Replay.Engine.Wpf
                         Application.Current.Dispatcher.Invoke(delegate
                         {
                             isLoading = chromium.IsLoading;
-                            isLoaded = chromium.IsLoaded;
                             content = ((Image)chromium.Content);
                             actualHeight = content.RenderSize.Height;  
                             actualWidth = content.RenderSize.Width;
