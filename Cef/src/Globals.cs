@@ -300,7 +300,7 @@ public static class Globals {
                 }
             }
         } catch (Exception ex) {
-            MessageBox.Show("ERROR #251: Error reading CSV File: " + Environment.NewLine + ex.Message.ToString());
+            MessageBox.Show("ERROR #251: Error reading CSV File: " + Environment.NewLine + ex.Message);
         }
         return true;
     }
