@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 
@@ -9,7 +8,6 @@ using System.Threading.Tasks;
 //Any reference to CefSharp means these functions only works with CefSharp.
 using System.IO;
 using System.Windows;
-using System.Windows.Interop;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 
@@ -135,7 +133,6 @@ namespace Cef.Replay.Engine.Wpf
                     double actualWidth = 0;
                     double actualHeight = .0;
                     bool isLoading = true;
-                    bool isLoaded = false;
                     // isLoading starts true, so the loop body runs at least once and always reads
                     // the content and its size. It polls every 250 ms while the page is loading
                     // and has no timeout.
@@ -144,7 +141,6 @@ namespace Cef.Replay.Engine.Wpf
                         Application.Current.Dispatcher.Invoke(delegate
                         {
                             isLoading = chromium.IsLoading;
-                            isLoaded = chromium.IsLoaded;
                             content = ((Image)chromium.Content);
                             actualHeight = content.RenderSize.Height;  
                             actualWidth = content.RenderSize.Width;
@@ -562,7 +558,7 @@ namespace Cef.Replay.Engine.Wpf
             {
                 command.WindowWidth = 1200;
                 command.WindowHeight = 900;
-                command.WindowState = 0;
+                command.WindowState = (int)WindowState.Normal;
                 command.BrowserWidth = 888;
                 command.BrowserHeight = 800;
             }
@@ -578,7 +574,7 @@ namespace Cef.Replay.Engine.Wpf
             {
                 // The width and height are applied only when the window is not maximized. Browser
                 // width and height are not restored here.
-                if (command.WindowState == 2) //Maximized
+                if (command.WindowState == (int)WindowState.Maximized)
                 {
                     window.WindowState = WindowState.Maximized;
                 }
@@ -658,9 +654,9 @@ namespace Cef.Replay.Engine.Wpf
                 {
                     var content = ((Image)chromium.Content);
                     visiblePageHeight = (int)content.RenderSize.Height;
-                    var response2 = chromium.EvaluateScriptAsync("(function() { var doc = (document.body || document.documentElement); return Math.max( doc.scrollHeight, doc.offsetHeight); })();");
-                    response2.Wait();
-                    wholePageHeight = Convert.ToInt32(response2.Result.Result);
+                    var heightResponse = chromium.EvaluateScriptAsync("(function() { var doc = (document.body || document.documentElement); return Math.max( doc.scrollHeight, doc.offsetHeight); })();");
+                    heightResponse.Wait();
+                    wholePageHeight = Convert.ToInt32(heightResponse.Result.Result);
                 });
 
 
@@ -752,8 +748,7 @@ namespace Cef.Replay.Engine.Wpf
         {
             if (host == null) return;
             char typedChar = charCode.ToChar(uppercase);
-            bool isChar = charCode.IsChar();
-            if (isChar) 
+            if (charCode.IsChar()) 
             {
                 
                 if (!uppercase) typedChar = typedChar.ToString().ToLower()[0];
@@ -779,7 +774,7 @@ namespace Cef.Replay.Engine.Wpf
             foreach (char c in text)
             {
                 // Sends only WM_CHAR, so text is inserted without key-down or key-up events.
-                host.SendKeyEvent(WM_CHAR, (int)c, 0);
+                host.SendKeyEvent(WM_CHAR, c, 0);
             }
         }
 
@@ -816,15 +811,15 @@ namespace Cef.Replay.Engine.Wpf
                     string sCommand = strB.ToString();
                     // Commands are comma-separated, ignore spaces and case, so "{ tab , enter }"
                     // presses Tab then Enter.
-                    string[] singleCommand = sCommand.Substring(1).Replace(" ", string.Empty).ToUpper().Split(',');
-                    for (int i = 0; i < singleCommand.Length; i++) { singleCommand[i] = Regex.Replace(singleCommand[i], pattern, replacement); }
+                    string[] commands = sCommand.Substring(1).Replace(" ", string.Empty).ToUpper().Split(',');
+                    for (int i = 0; i < commands.Length; i++) { commands[i] = Regex.Replace(commands[i], pattern, replacement); }
                     // If at least one token is a known key, only the known keys are pressed and
                     // the others are dropped. Otherwise the whole brace text is typed literally.
-                    if (singleCommand.Any(cmd => cmd.Equals("BKSP") || cmd.Equals("TAB") || cmd.Equals("LEFT") || cmd.Equals("UP") || cmd.Equals("RIGHT") || cmd.Equals("DOWN") || cmd.Equals("DEL") || cmd.Equals("ENTER")))
+                    if (commands.Any(cmd => cmd.Equals("BKSP") || cmd.Equals("TAB") || cmd.Equals("LEFT") || cmd.Equals("UP") || cmd.Equals("RIGHT") || cmd.Equals("DOWN") || cmd.Equals("DEL") || cmd.Equals("ENTER")))
                     {
-                        foreach (string kb in singleCommand)
+                        foreach (string key in commands)
                         {
-                            switch (kb)
+                            switch (key)
                             {
                                 case "BKSP":
                                     host.SimulateTypeChar((int)TypeChar.BKSP, false);
