@@ -1,5 +1,4 @@
 using Cef.Replay.Engine.Wpf;
-using Cef.Replay.Model;
 using CefImaging;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
@@ -8,7 +7,6 @@ using System;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Net;
-using System.Security.Cryptography.X509Certificates;
 using System.Windows;
 
 namespace Cef.MyRecorder.ViewModel

@@ -1,18 +1,13 @@
 using System;
 using System.Collections.ObjectModel;
-using System.Drawing;
 using System.IO;
 using System.Linq;
-using System.Windows;
 using CefImaging;
-using CefSharp;
 using CefSharp.Wpf;
 using Cef.MyRecorder.Service;
 using Cef.Replay.Engine.Wpf;
 using Cef.Replay.Model;
-using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
-using Rect = CefImaging.ImageDetectionRect;
 
 namespace Cef.MyRecorder.ViewModel {
     /// <summary>

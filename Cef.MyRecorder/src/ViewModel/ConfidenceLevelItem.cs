@@ -1,4 +1,3 @@
-using System;
 using CefImaging;
 
 namespace Cef.MyRecorder.ViewModel {

@@ -1,6 +1,4 @@
 using Cef.Replay.Model;
-using MahApps.Metro.Controls;
-using System.Windows;
 
 namespace Cef.MyRecorder.ViewModel
 {

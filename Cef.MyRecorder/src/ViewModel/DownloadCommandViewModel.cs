@@ -1,12 +1,10 @@
 using Cef.Replay.Model;
 using GalaSoft.MvvmLight.Command;
-using MahApps.Metro.Controls;
 using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Windows;
 
 namespace Cef.MyRecorder.ViewModel {
     public class DownloadCommandViewModel : RecordCommandViewModel<DownloadCommand> {

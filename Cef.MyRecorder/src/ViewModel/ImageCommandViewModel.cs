@@ -1,11 +1,7 @@
 using Cef.Replay.Model;
-using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
-using MahApps.Metro.Controls;
 using System;
 using System.Diagnostics;
-using System.Drawing;
-using System.Windows;
 
 namespace Cef.MyRecorder.ViewModel
 {

@@ -1,5 +1,4 @@
 using System.Collections.ObjectModel;
-using System.ComponentModel;
 using System.Linq;
 using CefImaging;
 using GalaSoft.MvvmLight;

@@ -1,8 +1,6 @@
 using GalaSoft.MvvmLight;
 using Cef.Replay.Model;
 using System;
-using System.Windows;
-using System.Windows.Threading;
 
 namespace Cef.MyRecorder.ViewModel
 {

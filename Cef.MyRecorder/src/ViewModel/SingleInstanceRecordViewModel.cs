@@ -7,7 +7,6 @@ using System.Windows.Input;
 using System.Windows.Threading;
 using Cef.MyRecorder.Service;
 using Cef.MyRecorder.View;
-using Cef.Replay.Engine;
 using Cef.Replay.Engine.Wpf;
 using Cef.Replay.Model;
 using Cef.Replay.Model.Extensions;

@@ -9,8 +9,6 @@ namespace Cef.MyRecorder.ViewModel
     using System.Drawing;
     using System.Windows;
     using Cef.MyRecorder.ViewModel.RecordCommands;
-    using Cef.MyRecorder.Service;
-    using Cef.MyRecorder;
 
     public static class ViewModelExtensions
     {

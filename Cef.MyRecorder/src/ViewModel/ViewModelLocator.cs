@@ -2,7 +2,6 @@ namespace Cef.MyRecorder.ViewModel
 {
     using GalaSoft.MvvmLight.Ioc;
     using CommonServiceLocator;
-    using Cef.Replay.Model;
 
     /// <summary>
     /// Registers SingleInstanceRecordViewModel with SimpleIoc. SingleInstance resolves the same
