@@ -29,18 +29,18 @@ namespace Cef.MyRecorder.ViewModel {
         /// <summary>
         /// Null items are ignored.
         /// </summary>
-        public void AddArea(ImageExtractItem movement) {
-            if (movement == null) return;
-            this.Areas.Add(movement);
+        public void AddArea(ImageExtractItem area) {
+            if (area == null) return;
+            this.Areas.Add(area);
         }
 
         /// <summary>
         /// Lookup uses reference equality, so only the exact instance that was added can be
         /// removed.
         /// </summary>
-        public void RemoveArea(ImageExtractItem movement) {
-            var m = this.Areas.FirstOrDefault(m2 => m2 == movement);
-            if (m != null) this.Areas.Remove(movement);
+        public void RemoveArea(ImageExtractItem area) {
+            var found = this.Areas.FirstOrDefault(a => a == area);
+            if (found != null) this.Areas.Remove(area);
         }
 
         public void ClearAreas() {
