@@ -46,18 +46,18 @@ namespace Cef.MyRecorder.ViewModel
 
         public static string ReplaceApplicationShortcutCommand(this string str, string command)
         {
-            var index = str.Split('+');
+            var parts = str.Split('+');
             // Keeps everything up to the last "+" and replaces the final key; "Ctrl+A" with "B"
             // becomes "Ctrl+B", and a string without "+" is replaced entirely.
-            return str.Substring(0, str.Length - index[index.Length - 1].Length) + command;
+            return str.Substring(0, str.Length - parts[parts.Length - 1].Length) + command;
         }
 
         public static BrowserTabKeyboardEventArgs GetApplicationShortcutCommands(this string str)
         {
-            var indexes = str.Split('+');
-            var el = indexes[indexes.Length - 1];
+            var parts = str.Split('+');
+            var key = parts[parts.Length - 1];
 
-            var evt = new BrowserTabKeyboardEventArgs(); ;
+            var evt = new BrowserTabKeyboardEventArgs();
             // Modifiers are found by substring anywhere in the string, so the key name itself can
             // also set a flag.
             evt.ControlKey = str.ToLower().Contains("ctrl");
@@ -65,7 +65,7 @@ namespace Cef.MyRecorder.ViewModel
             evt.AltKey = str.ToLower().Contains("alt");
             // Enum.Parse is case-sensitive here and throws if the last part is not a Keys name,
             // for example when the string ends with "+".
-            evt.KeyCode = (int)Enum.Parse(typeof(Keys), el);
+            evt.KeyCode = (int)Enum.Parse(typeof(Keys), key);
 
             return evt;
         }
@@ -74,13 +74,13 @@ namespace Cef.MyRecorder.ViewModel
         {
             if (String.IsNullOrEmpty(str)) return Keys.None;
 
-            var indexes = str.Split('+');
+            var parts = str.Split('+');
             // Split always returns at least one element, so the last part is always present.
-            if (indexes.Length == 0) return Keys.None;
-            var el = indexes[indexes.Length - 1].Trim();
+            if (parts.Length == 0) return Keys.None;
+            var key = parts[parts.Length - 1].Trim();
 
             // This parse ignores case and trims spaces; an empty or unknown key name throws.
-            return (Keys)Enum.Parse(typeof(Keys), el, true);
+            return (Keys)Enum.Parse(typeof(Keys), key, true);
         }
     }
 }
