@@ -256,9 +256,9 @@ namespace Cef.MyRecorder.ViewModel
                     // for the new "file PDF/Excel download command"
                     else if (command is DownloadCommand)
                     {
-                        var imgCommand = command as DownloadCommand;
+                        var downloadCommand = command as DownloadCommand;
 
-                        imgCommand.File = Uri.TryCreate(imgCommand.Url, UriKind.Absolute, out Uri uri) ? Path.GetFileName(uri.LocalPath) : (imgCommand.Url ?? string.Empty).Split('/').Last();
+                        downloadCommand.File = Uri.TryCreate(downloadCommand.Url, UriKind.Absolute, out Uri uri) ? Path.GetFileName(uri.LocalPath) : (downloadCommand.Url ?? string.Empty).Split('/').Last();
                     }
 
                     var vCommand = command.ToViewModel();
@@ -323,15 +323,15 @@ namespace Cef.MyRecorder.ViewModel
             var jsonPath = ServiceLocator.ApplicationConfigurationService.GetSaveDirectory(true);
             var imagePath = ServiceLocator.ApplicationConfigurationService.GetImageDirectory(true);
 
-            var imageExtension = Path.GetExtension(path);
+            var extension = Path.GetExtension(path);
 
-            if (imageExtension == ".see")
+            if (extension == ".see")
             {
                 // The GUID suffix gives each open its own extraction folder and JSON copy, so
                 // "D001" becomes "D001_<guid>".
-                string newName = $"{macroname}_{Guid.NewGuid().ToString()}";  // new name (20200805)
+                string newName = $"{macroname}_{Guid.NewGuid()}";  // new name (20200805)
 
-                var extractPath = Path.Combine(Path.GetDirectoryName(path), $"{newName}");
+                var extractPath = Path.Combine(Path.GetDirectoryName(path), newName);
 
                 // eg "D001_54caa899-9200-468e-a4be-66b59497c0e2.see"
 
