@@ -74,7 +74,7 @@ namespace Cef.MyRecorder.ViewModel {
             this.CheckResults.Clear();
 
             var screenshotPath = string.Empty;
-            var extractedImagePathes = new string[0];
+            var extractedImagePaths = new string[0];
 
             try {
                 // Plain mode matches the whole image. Extract mode instead matches each area
@@ -93,12 +93,10 @@ namespace Cef.MyRecorder.ViewModel {
 
 
                         // apply zoom level
-                        float zoom = 0.8f;
+                        float zoom = Globals.gZOOM;
 
                         // Match coordinates are in screenshot pixels. Scaling by the global zoom,
-                        // for example 100 * 1.25 = 125, puts them into view coordinates. The 0.8
-                        // assigned just above is always overwritten.
-                        zoom = Globals.gZOOM;
+                        // for example 100 * 1.25 = 125, puts them into view coordinates.
 
                         if (nearest != null) { /* ignore */ }
                         else this.CheckResults.Add(new ConfidenceLevelItem { 
@@ -119,8 +117,8 @@ namespace Cef.MyRecorder.ViewModel {
                         screenshotPath = await this._browser.TakeScreenshotAsync(string.Format("extraction_{0:yyyyMMdd}_{0:HHmmss}.png", DateTime.Now), fullscreen: false);
                         // Each extracted area is written to its own temporary file and deleted
                         // after it has been matched.
-                        extractedImagePathes = ImageDetection.ExtractImages(this.ImagePath, greenRects).ToArray();
-                        foreach (var extractedImagePath in extractedImagePathes) {
+                        extractedImagePaths = ImageDetection.ExtractImages(this.ImagePath, greenRects).ToArray();
+                        foreach (var extractedImagePath in extractedImagePaths) {
                             // find matches
                             var matches = ImageDetection.FindMatches(screenshotPath, extractedImagePath, this.ConfidenceLevel).OrderByDescending(m => m.Similarity).ToList();
                             // left in result list the best results only
@@ -128,9 +126,7 @@ namespace Cef.MyRecorder.ViewModel {
                                 var nearest = this.CheckResults.FirstOrDefault(cr => Math.Abs(Math.Round(cr.X - match.X * Globals.gZOOM)) <= 5 && Math.Abs(Math.Round(cr.Y - match.Y * Globals.gZOOM)) <= 5);
                                 // apply zoom level
 
-                                float zoom = 0.8f;
-
-                                zoom = Globals.gZOOM;
+                                float zoom = Globals.gZOOM;
 
                                 if (nearest != null) { /* ignore */ }
                                 else this.CheckResults.Add(new ConfidenceLevelItem { 
@@ -156,7 +152,7 @@ namespace Cef.MyRecorder.ViewModel {
                 if (string.IsNullOrWhiteSpace(screenshotPath) == false && File.Exists(screenshotPath)) {
                     File.Delete(screenshotPath);
                 }
-                foreach (var extractedImagePath in extractedImagePathes.Where(File.Exists)) File.Delete(extractedImagePath);
+                foreach (var extractedImagePath in extractedImagePaths.Where(File.Exists)) File.Delete(extractedImagePath);
             }
             // These lines run after the catch, so the UI always leaves the checking state, even
             // after a failure.
@@ -234,7 +230,7 @@ namespace Cef.MyRecorder.ViewModel {
         }
 
         /// <summary>
-        /// Gets if the check is performed or not.
+        /// Gets whether a check is running.
         /// </summary>
         public bool IsChecking {
             get {
