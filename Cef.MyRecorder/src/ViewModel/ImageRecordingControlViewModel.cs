@@ -120,7 +120,7 @@ namespace Cef.MyRecorder.ViewModel
             // The region is in device-independent units, and dividing by zoom turns it into
             // screenshot pixels. At 144 dpi, zoom = 96 / 144 ≈ 0.667, so X = 100 becomes 150 and W
             // = 300 becomes 450.
-            float zoom = 96f / (float)dpiX;
+            float zoom = 96f / dpiX;
 
             // get image recorded coordinates
             var x = (int)Math.Max(ImageX / zoom, 0);
@@ -144,15 +144,15 @@ namespace Cef.MyRecorder.ViewModel
             if (address.Length > 10)
                 address = address.Substring(0,10);
 
-            string sdpi = "";
+            string dpiSuffix = "";
             // The DPI goes into the name only when it differs from 96, for example "_dpi_144".
             if (dpiX != 96)
-                sdpi = "_dpi_" + dpiX.ToString();
+                dpiSuffix = "_dpi_" + dpiX.ToString();
 
             // The name has millisecond resolution. Two captures for the same address in the same
             // millisecond share one file.
             var screenshotName = String.Format("{0}_{1:yyyyMMdd}_{1:HHmmssfff}", address, DateTime.Now);
-            screenshotName += sdpi + ".png";
+            screenshotName += dpiSuffix + ".png";
 
             var screenshotPath = Path.Combine(imageDirectory, screenshotName);
             // An existing file with this name is returned as it is. No new screenshot is taken and
@@ -257,8 +257,8 @@ namespace Cef.MyRecorder.ViewModel
                     break;
                 case ImageCommandKind.Type: 
                 case ImageCommandKind.TypeAndImage:
-                    // Input reaches this point only through the shared case label. ClickInput
-                    // first clicks the centre, then types.
+                    // Type and TypeAndImage share this case. TypeAndImage first clicks the centre,
+                    // then types.
                     if (SelectedAction == ImageCommandKind.TypeAndImage)
                     {
                         browserHost.SimulateMouseClick(cx, cy, MouseButtonType.Left);
@@ -369,10 +369,10 @@ namespace Cef.MyRecorder.ViewModel
                         
             var typeOfKeyboardKeys = typeof(KeyboardKeys);
             var name = Enum.GetName(typeOfKeyboardKeys, SelectedKeyboardKey);
-            FieldInfo fi = typeOfKeyboardKeys.GetField(name);
+            FieldInfo field = typeOfKeyboardKeys.GetField(name);
             // Every KeyboardKeys member needs a DescriptionAttribute. Without one,
             // descriptionAttrib is null and the next line throws.
-            System.ComponentModel.DescriptionAttribute descriptionAttrib = Attribute.GetCustomAttribute(fi, typeof(System.ComponentModel.DescriptionAttribute)) as System.ComponentModel.DescriptionAttribute;
+            System.ComponentModel.DescriptionAttribute descriptionAttrib = Attribute.GetCustomAttribute(field, typeof(System.ComponentModel.DescriptionAttribute)) as System.ComponentModel.DescriptionAttribute;
 
             this.TypedValue += String.Format(" {0} ", descriptionAttrib.Description);          
         }
