@@ -139,15 +139,15 @@ namespace Cef.MyRecorder.ViewModel
         {
             SupportedKeys = new ObservableCollection<Keys>();
             var keysConverter = new KeysConverter();
-            for (int i = 65; i <= 90; i++)
+            for (int i = (int)Keys.A; i <= (int)Keys.Z; i++)
             {
                 SupportedKeys.Add((Keys)keysConverter.ConvertFromString(i.ToString()));
             }
-            for (int i = 48; i <= 57; i++)
+            for (int i = (int)Keys.D0; i <= (int)Keys.D9; i++)
             {
                 SupportedKeys.Add((Keys)keysConverter.ConvertFromString(i.ToString()));
             }
-            for (int i = 112; i <= 123; i++)
+            for (int i = (int)Keys.F1; i <= (int)Keys.F12; i++)
             {
                 SupportedKeys.Add((Keys)keysConverter.ConvertFromString(i.ToString()));
             }
