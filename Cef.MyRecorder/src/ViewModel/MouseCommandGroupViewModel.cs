@@ -17,7 +17,7 @@ namespace Cef.MyRecorder.ViewModel
 		{
 			get
 			{
-				// Constructor seeds the group with its first command. Mode falls back to Undefined
+				// Constructor seeds the group with its first command. Mode falls back to None
 				// only if the list is later emptied.
 				return GroupedCommands.Any()
 						   ? GroupedCommands[0].Mode

@@ -39,7 +39,7 @@ namespace Cef.MyRecorder.ViewModel
             this.IsValid = true;
         }
 
-        #region Private Methos
+        #region Private Methods
         private Record LoadRecordData()
         {
             Record record = null;
@@ -106,7 +106,7 @@ namespace Cef.MyRecorder.ViewModel
             }
 
         }
-        #endregion // Private Methos
+        #endregion // Private Methods
 
         public string RecordFilePath { get; private set; }
         public String RecordFileName
