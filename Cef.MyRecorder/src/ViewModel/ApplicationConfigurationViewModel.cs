@@ -63,43 +63,43 @@ namespace Cef.MyRecorder.ViewModel
             OpenSelectDownloadDirectoryDialogCommand = new RelayCommand(OpenSelectDownloadDirectoryDialog);
 
             //fill config data
-            var _conf = Service.ServiceLocator.ApplicationConfigurationService;
+            var conf = Service.ServiceLocator.ApplicationConfigurationService;
 
             //directories
-            _saveDirectory = _conf.GetSaveDirectory(true);
-            _imageDirectory = _conf.GetImageDirectory(true, true);
-            _downloadDirectory = _conf.GetDownloadDirectory(true);
+            _saveDirectory = conf.GetSaveDirectory(true);
+            _imageDirectory = conf.GetImageDirectory(true, true);
+            _downloadDirectory = conf.GetDownloadDirectory(true);
 
             //image timeout
-            _findImageTimeout = _conf.GetFindImageTimeout() / 1000;
+            _findImageTimeout = conf.GetFindImageTimeout() / 1000;
 
             //recording mode
-            _defaultRecordingMode = _conf.GetDefaultRecordingMode();
+            _defaultRecordingMode = conf.GetDefaultRecordingMode();
 
-            _loggingEnabled = _conf.GetLoggingEnabled();
+            _loggingEnabled = conf.GetLoggingEnabled();
 
-            _showUserMovementsOnReplay = _conf.GetShowUserMovementsOnReplay();
+            _showUserMovementsOnReplay = conf.GetShowUserMovementsOnReplay();
 
-            _replaySpeed = _conf.GetReplaySpeed();
+            _replaySpeed = conf.GetReplaySpeed();
 
             //proxy
-            _proxyIP = _conf.GetSetting("ProxyIP");
+            _proxyIP = conf.GetSetting("ProxyIP");
             // int.Parse throws if the stored port is missing or not an integer, so the dialog
             // cannot be built from such a configuration.
-            _proxyPort = int.Parse(_conf.GetSetting("ProxyPort"));
-            _proxyUsername = _conf.GetSetting("ProxyUsername");
-            _proxyPassword = _conf.GetSetting("ProxyPassword");
+            _proxyPort = int.Parse(conf.GetSetting("ProxyPort"));
+            _proxyUsername = conf.GetSetting("ProxyUsername");
+            _proxyPassword = conf.GetSetting("ProxyPassword");
 
             //user agent
-            _userAgent = _conf.GetSetting("UserAgent");
+            _userAgent = conf.GetSetting("UserAgent");
 
             //flags
-            _useNoProxy = (_conf.GetSetting("UseNoProxy").ToLower() == "true");
-            _useStandardUserAgent = (_conf.GetSetting("UseStandardUserAgent").ToLower() == "true");
+            _useNoProxy = (conf.GetSetting("UseNoProxy").ToLower() == "true");
+            _useStandardUserAgent = (conf.GetSetting("UseStandardUserAgent").ToLower() == "true");
 
-            _hideCommandWindowOnreplay = _conf.HideCommandWindowOnReplay();
+            _hideCommandWindowOnreplay = conf.HideCommandWindowOnReplay();
 
-            _saveScreenshots = (_conf.GetSaveScreenshots());
+            _saveScreenshots = (conf.GetSaveScreenshots());
 
             //viewmodels init
             RecordWatcher = new RecordWatcherViewModel();
@@ -109,13 +109,13 @@ namespace Cef.MyRecorder.ViewModel
             // The show/hide hotkey is not tied to a macro, so its macro picker is hidden.
             ShowHideAppHotkeyControl.MacroVisible = false;
             // Set after MacroVisible so the selector already knows not to expect a macro name.
-            ShowHideAppHotkeyControl.HotkeyMacro = _conf.GetShowHideAppShortcut();
+            ShowHideAppHotkeyControl.HotkeyMacro = conf.GetShowHideAppShortcut();
 
             HotkeyMacros = new ObservableCollection<HotkeySelectorViewModel>();
             // The query is deferred, so the record list is read again for each stored shortcut,
             // and every selector gets the full list of macro names.
             var existingMacros = RecordWatcher.AvailableRecords.Select(r => r.RecordFileName);
-            foreach (var macro in _conf.GetMacroShortcuts())
+            foreach (var macro in conf.GetMacroShortcuts())
             {
                 var vm = new HotkeySelectorViewModel();
                 HotkeyMacros.Add(vm);
@@ -133,7 +133,7 @@ namespace Cef.MyRecorder.ViewModel
 
 
             //autostart
-            _autoStart = _conf.GetAutoStart();
+            _autoStart = conf.GetAutoStart();
             // Applies the stored auto-start value as soon as the window opens.
             SetAutoStart(_autoStart);
         }
