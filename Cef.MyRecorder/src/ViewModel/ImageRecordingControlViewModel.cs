@@ -66,21 +66,21 @@ namespace Cef.MyRecorder.ViewModel
             AllowedActions = new ObservableCollection<ImageCommandKind>(allowedActions);
             // Click is the initial action only while it stays in AllowedActions. If it is removed,
             // FirstOrDefault gives the enum's default value.
-            SelectedAction = AllowedActions.FirstOrDefault(aa => aa == ImageCommandKind.Click);
+            SelectedAction = AllowedActions.FirstOrDefault(action => action == ImageCommandKind.Click);
 
 
             var allowedBehaviors = Enum.GetValues(typeof(ClickHowModes)).Cast<ClickHowModes>().ToList();
             ClickBehaviorModes = new ObservableCollection<ClickHowModes>(allowedBehaviors);
-            SelectedBehavior = ClickBehaviorModes.FirstOrDefault(aa => aa == ClickHowModes.Normal);
+            SelectedBehavior = ClickBehaviorModes.FirstOrDefault(mode => mode == ClickHowModes.Normal);
 
 
             var allowedMouseActions = Enum.GetValues(typeof(MoveModes)).Cast<MoveModes>().ToList();
             MoveModes = new ObservableCollection<MoveModes>(allowedMouseActions);
-            SelectedMoveMode = MoveModes.FirstOrDefault(aa => aa == Cef.Replay.Model.MoveModes.Down);
+            SelectedMoveMode = MoveModes.FirstOrDefault(mode => mode == Cef.Replay.Model.MoveModes.Down);
 
             var allowedImageFindActions = Enum.GetValues(typeof(FindModes)).Cast<FindModes>().ToList();
             FindImageModes = new ObservableCollection<FindModes>(allowedImageFindActions);
-            SelectedFindMode = FindImageModes.FirstOrDefault(aa => aa == FindModes.WaitForAppear);
+            SelectedFindMode = FindImageModes.FirstOrDefault(mode => mode == FindModes.WaitForAppear);
 
 
             var allowedKeyboardKeys = Enum.GetValues(typeof(KeyboardKeys)).Cast<KeyboardKeys>().ToList();
