@@ -13,17 +13,17 @@ namespace Cef.MyRecorder.View
         /// <summary>
         /// Occurs when [requesting upload].
         /// </summary>
-        public event EventHandler<BrowserTabUpdloadRequestEventArgs> RequestingUpload;
+        public event EventHandler<BrowserTabUploadRequestEventArgs> RequestingUpload;
         /// <summary>
         /// Occurs when [upload requested].
         /// </summary>
-        public event EventHandler<BrowserTabUpdloadRequestEventArgs> UploadRequested;
+        public event EventHandler<BrowserTabUploadRequestEventArgs> UploadRequested;
 
         /// <summary>
         /// Raises the <see cref="E:RequestingUpload" /> event.
         /// </summary>
-        /// <param name="args">The <see cref="BrowserTabUpdloadRequestEventArgs"/> instance containing the event data.</param>
-        protected void RaisRequestingUpload(BrowserTabUpdloadRequestEventArgs args)
+        /// <param name="args">The <see cref="BrowserTabUploadRequestEventArgs"/> instance containing the event data.</param>
+        protected void RaisRequestingUpload(BrowserTabUploadRequestEventArgs args)
         {
             var handler = RequestingUpload;
             if (handler != null)
@@ -35,8 +35,8 @@ namespace Cef.MyRecorder.View
         /// <summary>
         /// Raises the <see cref="E:UploadRequested" /> event.
         /// </summary>
-        /// <param name="args">The <see cref="BrowserTabUpdloadRequestEventArgs"/> instance containing the event data.</param>
-        protected void RaiseUploadRequested(BrowserTabUpdloadRequestEventArgs args)
+        /// <param name="args">The <see cref="BrowserTabUploadRequestEventArgs"/> instance containing the event data.</param>
+        protected void RaiseUploadRequested(BrowserTabUploadRequestEventArgs args)
         {
             var handler = UploadRequested;
             if (handler != null)
@@ -52,7 +52,7 @@ namespace Cef.MyRecorder.View
         /// </summary>
         public bool OnFileDialog(CefSharp.IWebBrowser chromiumWebBrowser, IBrowser browser, CefFileDialogMode mode, CefFileDialogFlags flags, string title, string defaultFilePath, List<string> acceptFilters, int selectedAcceptFilter, IFileDialogCallback callback)
         {
-            BrowserTabUpdloadRequestEventArgs args = new BrowserTabUpdloadRequestEventArgs();
+            BrowserTabUploadRequestEventArgs args = new BrowserTabUploadRequestEventArgs();
             RaisRequestingUpload(args);
             // A blank or whitespace path counts as no preset and falls through to the file picker.
             if (!string.IsNullOrWhiteSpace(args.UploadFilePath))
@@ -70,7 +70,7 @@ namespace Cef.MyRecorder.View
                     callback.Continue(selectedAcceptFilter, new List<string> { dialog.FileName });
                     // UploadRequested is raised only for a file picked by the user, never for a
                     // preset path.
-                    RaiseUploadRequested(new BrowserTabUpdloadRequestEventArgs() { UploadFilePath = dialog.FileName });
+                    RaiseUploadRequested(new BrowserTabUploadRequestEventArgs() { UploadFilePath = dialog.FileName });
                 }
                 else
                 {

@@ -6,7 +6,7 @@ namespace Cef.MyRecorder.View
     /// A file upload asked for by the page: a RequestingUpload subscriber may set the file to
     /// send; UploadRequested tells which file the user picked.
     /// </summary>
-    public class BrowserTabUpdloadRequestEventArgs : EventArgs
+    public class BrowserTabUploadRequestEventArgs : EventArgs
     {
         public string UploadFilePath { get; set; }
     }
