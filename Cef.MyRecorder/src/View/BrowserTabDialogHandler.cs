@@ -23,7 +23,7 @@ namespace Cef.MyRecorder.View
         /// Raises the <see cref="E:RequestingUpload" /> event.
         /// </summary>
         /// <param name="args">The <see cref="BrowserTabUploadRequestEventArgs"/> instance containing the event data.</param>
-        protected void RaisRequestingUpload(BrowserTabUploadRequestEventArgs args)
+        protected void RaiseRequestingUpload(BrowserTabUploadRequestEventArgs args)
         {
             var handler = RequestingUpload;
             if (handler != null)
@@ -53,7 +53,7 @@ namespace Cef.MyRecorder.View
         public bool OnFileDialog(CefSharp.IWebBrowser chromiumWebBrowser, IBrowser browser, CefFileDialogMode mode, CefFileDialogFlags flags, string title, string defaultFilePath, List<string> acceptFilters, int selectedAcceptFilter, IFileDialogCallback callback)
         {
             BrowserTabUploadRequestEventArgs args = new BrowserTabUploadRequestEventArgs();
-            RaisRequestingUpload(args);
+            RaiseRequestingUpload(args);
             // A blank or whitespace path counts as no preset and falls through to the file picker.
             if (!string.IsNullOrWhiteSpace(args.UploadFilePath))
             {
