@@ -35,9 +35,9 @@ namespace Cef.MyRecorder.View
         public event EventHandler<BrowserTabDownloadRequestEventArgs> DownloadRequested;
 
         /// <summary>
-        /// Occurs when [download progessed].
+        /// Occurs when [download progressed].
         /// </summary>
-        public event EventHandler<BrowserTabDownloadRequestEventArgs> DownloadProgessed;
+        public event EventHandler<BrowserTabDownloadRequestEventArgs> DownloadProgressed;
 
         /// <summary>
         /// called before a download begins 
@@ -92,7 +92,7 @@ namespace Cef.MyRecorder.View
                 Id = downloadItem.Id,
                 Url = downloadItem.Url,
                 DownloadFilePath = downloadItem.SuggestedFileName,
-                DownloadProgess = downloadItem.PercentComplete,
+                DownloadProgress = downloadItem.PercentComplete,
                 IsDownloading = true,
             };
             // Zero percent marks a new download; the URL is registered once and the
@@ -112,7 +112,7 @@ namespace Cef.MyRecorder.View
                 // The stored path wins over the temp path computed above, so subscribers see the
                 // name fixed at the start.
                 if (!string.IsNullOrWhiteSpace(_downloadRequestMapper[downloadItem.Url])) args.DownloadFilePath = _downloadRequestMapper[downloadItem.Url];
-                RaiseDownloadProgessed(args);
+                RaiseDownloadProgressed(args);
                 if (downloadItem.PercentComplete == 100)
                 {
                     // The finished file goes to CurrentFolderDownload when set, otherwise to
@@ -173,12 +173,12 @@ namespace Cef.MyRecorder.View
         }
 
         /// <summary>
-        /// Raises the <see cref="E:DownloadProgessed" /> event.
+        /// Raises the <see cref="E:DownloadProgressed" /> event.
         /// </summary>
         /// <param name="args">The <see cref="BrowserTabDownloadRequestEventArgs"/> instance containing the event data.</param>
-        private void RaiseDownloadProgessed(BrowserTabDownloadRequestEventArgs args)
+        private void RaiseDownloadProgressed(BrowserTabDownloadRequestEventArgs args)
         {
-            var handler = DownloadProgessed;
+            var handler = DownloadProgressed;
             if (handler != null)
             {
                 handler(this, args);

@@ -32,12 +32,12 @@ namespace Cef.MyRecorder.View
         public string DownloadFilePath { get; set; }
 
         /// <summary>
-        /// Gets or sets the download progess.
+        /// Gets or sets the download progress.
         /// </summary>
         /// <value>
-        /// The download progess.
+        /// The download progress.
         /// </value>
-        public int DownloadProgess { get; set; }
+        public int DownloadProgress { get; set; }
 
         /// <summary>
         /// Gets or sets a value indicating whether this instance is downloading.
