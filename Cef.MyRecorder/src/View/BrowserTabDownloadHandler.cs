@@ -134,7 +134,7 @@ namespace Cef.MyRecorder.View
                             _downloadRequestCancellation.Add(downloadItem.Url, cancellation);
                         }
                         // Delay to ensure finishing downloading until renaming file.
-                        Task task = Task.Delay(500, cancellation.Token).ContinueWith(o =>
+                        Task.Delay(500, cancellation.Token).ContinueWith(o =>
                         {
                             // The move runs after the delay even when the token was cancelled,
                             // because ContinueWith is not given the token; a missing source file
