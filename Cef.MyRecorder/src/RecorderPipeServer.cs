@@ -4,7 +4,6 @@ using Cef.Replay.Model;
 using Cef.MyRecorder.Service;
 using Cef.MyRecorder.View;
 using Cef.MyRecorder.ViewModel;
-using log4net.Appender;
 using Microsoft.Win32;
 using Newtonsoft.Json;
 using System;

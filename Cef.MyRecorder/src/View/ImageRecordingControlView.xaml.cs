@@ -1,4 +1,3 @@
-using CefSharp;
 using CefSharp.Wpf;
 using Cef.Replay.Model;
 using System;
@@ -6,7 +5,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Input;
-using System.Windows.Media.Effects;
 
 namespace Cef.MyRecorder.View
 {

@@ -1,6 +1,5 @@
 namespace Cef.MyRecorder.View
 {
-    using System.Windows.Controls;
     using CefSharp;
 
     /// <summary>

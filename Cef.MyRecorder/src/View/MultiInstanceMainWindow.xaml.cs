@@ -1,6 +1,4 @@
 using MahApps.Metro.Controls;
-using System.Windows;
-using System.Windows.Controls;
 
 namespace Cef.MyRecorder.View
 {

@@ -1,10 +1,6 @@
-using CefSharp.Wpf;
-using Cef.Replay.Model;
 using MahApps.Metro.Controls;
-using System;
 using System.Windows;
 using System.Windows.Controls;
-using CefSharp;
 
 namespace Cef.MyRecorder.View
 {

@@ -1,4 +1,3 @@
-using CefSharp.Wpf;
 using Cef.MyRecorder.ViewModel;
 using MahApps.Metro.Controls;
 using System;

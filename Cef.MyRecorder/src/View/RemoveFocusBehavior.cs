@@ -1,18 +1,7 @@
-using System.Drawing;
 using System.Windows;
 using System.Windows.Input;
-using System.Windows.Media;
-using Point = System.Windows.Point;
-using Color = System.Drawing.Color;
-using Cursor = System.Windows.Input.Cursor;
-using CefSharp;
-using CefSharp.Wpf;
-using Keys = System.Windows.Forms.Keys;
 using System.Windows.Controls;
 using System.Windows.Interactivity;
-using Size = System.Windows.Size;
-using Cef.Replay.Model;
-using Application = System.Windows.Application;
 
 namespace Cef.MyRecorder.View
 {

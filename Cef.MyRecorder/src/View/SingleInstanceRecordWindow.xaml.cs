@@ -1,17 +1,11 @@
-using CefSharp.Wpf;
-using Cef.MyRecorder.Control;
 using Cef.MyRecorder.Service;
 using Cef.MyRecorder.ViewModel;
-using GalaSoft.MvvmLight.Messaging;
 using MahApps.Metro.Controls;
 using System;
 using System.IO;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using System.IO.Compression;
-using System.Windows.Media.Animation;
-using CefSharp;
 
 namespace Cef.MyRecorder.View
 {
