@@ -16,7 +16,6 @@ namespace Cef.MyRecorder.View
     {
         private double? lastExpanderWidth;
         private BrowserTabKeyboardEventArgs _showHideShortcut;
-        private SingleInstanceRecordViewModel vm;
         private bool _firstRun = false;
         private bool _paneHiddenForReplay;
 
