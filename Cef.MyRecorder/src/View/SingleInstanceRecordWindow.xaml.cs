@@ -186,7 +186,7 @@ namespace Cef.MyRecorder.View
             }
         }
 
-        private void DoubleAnimation_Completed(object sender, EventArgs e)
+        private void ErrorAnimation_Completed(object sender, EventArgs e)
         {
             SingleInstanceRecordViewModel recordViewModel = this.DataContext as SingleInstanceRecordViewModel;
             recordViewModel.IsReplayOnError = false;
