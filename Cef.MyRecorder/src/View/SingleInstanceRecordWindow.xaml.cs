@@ -16,7 +16,7 @@ namespace Cef.MyRecorder.View
     {
         private double? lastExpanderWidth;
         private BrowserTabKeyboardEventArgs _showHideShortcut;
-        private bool _firstRun = false;
+        private bool _desktopViewEnabled = false;
         private bool _paneHiddenForReplay;
 
         public SingleInstanceRecordWindow()
@@ -238,9 +238,9 @@ namespace Cef.MyRecorder.View
 
         private void EnableDesktopView()
         {
-            // _firstRun is set at the end and never cleared here, so the switch to the
+            // _desktopViewEnabled is set at the end and never cleared here, so the switch to the
             // command-only view happens once per window.
-            if (!_firstRun)
+            if (!_desktopViewEnabled)
             {
                 // The command pane's screen position is read before the browser and splitter
                 // collapse, because that layout change moves the pane. Setting Left to this point
@@ -256,7 +256,7 @@ namespace Cef.MyRecorder.View
                 {
                     this.Left = targetLocation.X;
                 }
-                _firstRun = true;
+                _desktopViewEnabled = true;
             }
         }
 
