@@ -12,7 +12,6 @@ using System.Diagnostics;
 using System.IO;
 using System.IO.Pipes;
 using System.Linq;
-using System.Reflection;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
@@ -68,8 +67,6 @@ namespace Cef.MyRecorder
                 {
                     string processId = Process.GetCurrentProcess().Id.ToString();
                     string tf = Path.GetTempPath() + "pipenamesb";
-                    string appName = Assembly.GetExecutingAssembly().GetName().Name;
-                    int procs = Process.GetProcessesByName(appName).Length;
                     File.AppendAllLines(tf, new string[] {  processId +","+pipeName  });
                     break;
                 }
@@ -91,7 +88,6 @@ namespace Cef.MyRecorder
                     string tf = Path.GetTempPath() + "pipenamesb";
                     if (File.Exists(tf))
                     {
-                        string appName = Assembly.GetExecutingAssembly().GetName().Name;
                         List<string> pipenamesbLines = File.ReadAllLines(tf).ToList<string>();
                         if (pipenamesbLines.Contains(processId + "," + pipeName))
                         {
