@@ -150,7 +150,7 @@ namespace Cef.MyRecorder
         {
             Application.Current.Dispatcher.Invoke(() =>
             {
-                var window = GetWindow();
+                GetWindow();
             });
         }
 
@@ -818,7 +818,7 @@ namespace Cef.MyRecorder
                             var vm = window.DataContext as SingleInstanceRecordViewModel;
                             if (vm != null)
                             {
-                                vm.ComBridgeConnected = _connectedBridgeCount > 0 ? true : false;
+                                vm.ComBridgeConnected = _connectedBridgeCount > 0;
                                 Globals.gComBridgeConnected = vm.ComBridgeConnected;
                             }
                         }
