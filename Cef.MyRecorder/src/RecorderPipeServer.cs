@@ -203,7 +203,7 @@ namespace Cef.MyRecorder
             string[] parameter = commandParameter.Split((char)1);
             var fileName = parameter.Length >= 1 ? parameter[0] : string.Empty;
             var commandIndex = parameter.Length >= 2 ? Int32.Parse(parameter[1]) : 0;
-            var continue_from_ci = parameter.Length >= 3 ? Boolean.Parse(parameter[2]) : false;
+            var continueFromCommandIndex = parameter.Length >= 3 ? Boolean.Parse(parameter[2]) : false;
             Globals.isStartedFromAPI = true;
 
             SingleInstanceRecordWindow window = null;
@@ -219,7 +219,7 @@ namespace Cef.MyRecorder
                 vm = window.DataContext as SingleInstanceRecordViewModel;
             });
             vm.CurrentCommandIndex = (commandIndex == 0) ? 0 : commandIndex;
-            vm.ReplayRecordFromCurrentCommandIndex = continue_from_ci;
+            vm.ReplayRecordFromCurrentCommandIndex = continueFromCommandIndex;
 
             //render message string if editor is calling
             bool editorcall = false;
@@ -298,9 +298,9 @@ namespace Cef.MyRecorder
 
             // Load record from file
             var recordToLoad = default(Record);
-            string wd = ServiceLocator.ApplicationConfigurationService.GetSaveDirectory(true);
+            string saveDirectory = ServiceLocator.ApplicationConfigurationService.GetSaveDirectory(true);
             if (System.IO.Path.IsPathRooted(fileName) == false)
-                fileName = Path.Combine(wd, fileName);
+                fileName = Path.Combine(saveDirectory, fileName);
             recordToLoad = ViewModel.ViewModelExtensions.FromCompressedFile(fileName);
 
             if (recordToLoad != null && File.Exists(recordToLoad.Filepath))
@@ -628,11 +628,11 @@ namespace Cef.MyRecorder
 
         private void PipeThread(object parameter)
         {
-            string fn = (string)parameter;
+            string listenerPipeName = (string)parameter;
             bool connected = false;
             try
             {
-                using (var stream = new NamedPipeServerStream(fn, PipeDirection.InOut, 8))
+                using (var stream = new NamedPipeServerStream(listenerPipeName, PipeDirection.InOut, 8))
                 {
                     // Wait for incoming connection
                     stream.WaitForConnection();
@@ -792,7 +792,7 @@ namespace Cef.MyRecorder
             finally
             {
                 if (connected) lock (_connectedBridgeCountLock) ConnectedBridgeCount--;
-                RemovePipeReference(fn);
+                RemovePipeReference(listenerPipeName);
             }
         }
         #endregion
