@@ -20,7 +20,7 @@ using System.Windows;
 namespace Cef.MyRecorder
 {
     /// <summary>
-    /// A named pipe based service that will handle the communication between the Recorder and CEFBridges (the native messaging hosts, which bridge commands to Chromoium in the browser)
+    /// A named pipe based service that will handle the communication between the Recorder and the bridges, its scripting API clients (RecorderPipeClient, also used by the COM helpers)
     /// </summary>
     internal sealed class RecorderPipeServer : IDisposable
     {
@@ -50,7 +50,7 @@ namespace Cef.MyRecorder
         }
         #endregion
 
-        #region Methodes Private
+        #region Methods Private
         void StartListener(string pipeName)
         {
             ServiceLocator.LoggingService.Info(string.Format("\tAPI Instance ID: {0}", pipeName));
@@ -797,7 +797,7 @@ namespace Cef.MyRecorder
         }
         #endregion
 
-        #region Proprties
+        #region Properties
         public SingleInstanceRecordWindow RunningWindow { get; private set; }
 
         public Dictionary<string, string> Variables { get; private set; }
@@ -838,7 +838,7 @@ namespace Cef.MyRecorder
         public bool IsDisposed { get; private set; }
         #endregion
 
-        #region Methodes Public
+        #region Methods Public
         /// <summary>
         /// Disposes this instance and ensures that the <see cref="M:Dispose"/> method
         /// is called.
