@@ -26,19 +26,19 @@ namespace Cef.MyRecorder.View
             string defaultPromptText, IJsDialogCallback callback, ref bool suppressMessage)
         {
             suppressMessage = false;
-            string myecho = "(unknown dialog type)";
+            string echoText = "(unknown dialog type)";
             bool reply = true;
-            if (dialogType == CefJsDialogType.Prompt) myecho = "PROMPT: " + messageText + ": " + defaultPromptText;
-            if (dialogType == CefJsDialogType.Alert) myecho = "ALERT: " + messageText;
+            if (dialogType == CefJsDialogType.Prompt) echoText = "PROMPT: " + messageText + ": " + defaultPromptText;
+            if (dialogType == CefJsDialogType.Alert) echoText = "ALERT: " + messageText;
             if (dialogType == CefJsDialogType.Confirm)
             {
-                myecho = "JSCONFIRM: [NO] " + messageText;
+                echoText = "JSCONFIRM: [NO] " + messageText;
                 if (reply)
                 {
                     // A confirm dialog is accepted only while its callback is still live.
                     if (callback != null && !callback.IsDisposed)
                     {
-                        myecho = "JSCONFIRM: [YES]" + messageText;
+                        echoText = "JSCONFIRM: [YES]" + messageText;
                         callback.Continue(true);
                     }
                 }
@@ -54,8 +54,8 @@ namespace Cef.MyRecorder.View
             {
 
                 var mainWindow = System.Windows.Application.Current.MainWindow as SingleInstanceRecordWindow;
-                var vmSimple = mainWindow.DataContext as ViewModel.SingleInstanceRecordViewModel;
-                vmSimple.ComBridgeInformationText = myecho;
+                var viewModel = mainWindow.DataContext as ViewModel.SingleInstanceRecordViewModel;
+                viewModel.ComBridgeInformationText = echoText;
             });
             // Returning true tells CEF the dialog was handled, so no default dialog is shown.
             return true;
