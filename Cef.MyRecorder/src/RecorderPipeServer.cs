@@ -66,8 +66,8 @@ namespace Cef.MyRecorder
                 try
                 {
                     string processId = Process.GetCurrentProcess().Id.ToString();
-                    string tf = Path.GetTempPath() + "pipenamesb";
-                    File.AppendAllLines(tf, new string[] {  processId +","+pipeName  });
+                    string pipeListPath = Path.GetTempPath() + "pipenamesb";
+                    File.AppendAllLines(pipeListPath, new string[] {  processId +","+pipeName  });
                     break;
                 }
                 catch (Exception)
@@ -85,21 +85,21 @@ namespace Cef.MyRecorder
                 {
                     string processId = Process.GetCurrentProcess().Id.ToString();
 
-                    string tf = Path.GetTempPath() + "pipenamesb";
-                    if (File.Exists(tf))
+                    string pipeListPath = Path.GetTempPath() + "pipenamesb";
+                    if (File.Exists(pipeListPath))
                     {
-                        List<string> pipenamesbLines = File.ReadAllLines(tf).ToList<string>();
+                        List<string> pipenamesbLines = File.ReadAllLines(pipeListPath).ToList<string>();
                         if (pipenamesbLines.Contains(processId + "," + pipeName))
                         {
                             pipenamesbLines.Remove(processId + "," + pipeName);
                         }
                         if (pipenamesbLines.Any())
                         {
-                            File.WriteAllLines(tf, pipenamesbLines);
+                            File.WriteAllLines(pipeListPath, pipenamesbLines);
                         }
                         else
                         {
-                            File.Delete(tf);
+                            File.Delete(pipeListPath);
                         }
                     }
                     break;
