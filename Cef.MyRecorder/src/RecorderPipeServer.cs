@@ -340,10 +340,10 @@ namespace Cef.MyRecorder
             {
                 //wait up to 3 minutes for replay to be finished; the handler is attached before the
                 //replay starts, so the stop of a short replay is not missed
-                var SyncObject = new ManualResetEvent(false);
+                var replayStoppedSignal = new ManualResetEvent(false);
                 EventHandler replayStopped = (s, a) =>
                 {
-                    SyncObject.Set();
+                    replayStoppedSignal.Set();
                 };
                 Application.Current.Dispatcher.Invoke(() =>
                 {
@@ -355,11 +355,11 @@ namespace Cef.MyRecorder
                     vm.InitializeFromRecord(recordToLoad, true);
                 });
 
-                SyncObject.WaitOne(180000);
+                replayStoppedSignal.WaitOne(180000);
                 //ReplayStopped is raised on the UI thread: once the handler is removed there, the
                 //wait handle is no longer used
                 Application.Current.Dispatcher.Invoke(() => vm.ReplayStopped -= replayStopped);
-                SyncObject.Dispose();
+                replayStoppedSignal.Dispose();
             }
             else
             {
