@@ -4,7 +4,6 @@ using Cef.Replay.Model;
 using Cef.MyRecorder.Service;
 using Cef.MyRecorder.View;
 using Cef.MyRecorder.ViewModel;
-using log4net.Appender;
 using Microsoft.Win32;
 using Newtonsoft.Json;
 using System;
@@ -13,7 +12,6 @@ using System.Diagnostics;
 using System.IO;
 using System.IO.Pipes;
 using System.Linq;
-using System.Reflection;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
@@ -22,7 +20,7 @@ using System.Windows;
 namespace Cef.MyRecorder
 {
     /// <summary>
-    /// A named pipe based service that will handle the communication between the Recorder and CEFBridges (the native messaging hosts, which bridge commands to Chromoium in the browser)
+    /// A named pipe based service that will handle the communication between the Recorder and the bridges, its scripting API clients (RecorderPipeClient, also used by the COM helpers)
     /// </summary>
     internal sealed class RecorderPipeServer : IDisposable
     {
@@ -52,7 +50,7 @@ namespace Cef.MyRecorder
         }
         #endregion
 
-        #region Methodes Private
+        #region Methods Private
         void StartListener(string pipeName)
         {
             ServiceLocator.LoggingService.Info(string.Format("\tAPI Instance ID: {0}", pipeName));
@@ -68,10 +66,8 @@ namespace Cef.MyRecorder
                 try
                 {
                     string processId = Process.GetCurrentProcess().Id.ToString();
-                    string tf = Path.GetTempPath() + "pipenamesb";
-                    string appName = Assembly.GetExecutingAssembly().GetName().Name;
-                    int procs = Process.GetProcessesByName(appName).Length;
-                    File.AppendAllLines(tf, new string[] {  processId +","+pipeName  });
+                    string pipeListPath = Path.GetTempPath() + "pipenamesb";
+                    File.AppendAllLines(pipeListPath, new string[] {  processId +","+pipeName  });
                     break;
                 }
                 catch (Exception)
@@ -89,22 +85,21 @@ namespace Cef.MyRecorder
                 {
                     string processId = Process.GetCurrentProcess().Id.ToString();
 
-                    string tf = Path.GetTempPath() + "pipenamesb";
-                    if (File.Exists(tf))
+                    string pipeListPath = Path.GetTempPath() + "pipenamesb";
+                    if (File.Exists(pipeListPath))
                     {
-                        string appName = Assembly.GetExecutingAssembly().GetName().Name;
-                        List<string> pipenamesbLines = File.ReadAllLines(tf).ToList<string>();
+                        List<string> pipenamesbLines = File.ReadAllLines(pipeListPath).ToList<string>();
                         if (pipenamesbLines.Contains(processId + "," + pipeName))
                         {
                             pipenamesbLines.Remove(processId + "," + pipeName);
                         }
                         if (pipenamesbLines.Any())
                         {
-                            File.WriteAllLines(tf, pipenamesbLines);
+                            File.WriteAllLines(pipeListPath, pipenamesbLines);
                         }
                         else
                         {
-                            File.Delete(tf);
+                            File.Delete(pipeListPath);
                         }
                     }
                     break;
@@ -155,7 +150,7 @@ namespace Cef.MyRecorder
         {
             Application.Current.Dispatcher.Invoke(() =>
             {
-                var window = GetWindow();
+                GetWindow();
             });
         }
 
@@ -208,7 +203,7 @@ namespace Cef.MyRecorder
             string[] parameter = commandParameter.Split((char)1);
             var fileName = parameter.Length >= 1 ? parameter[0] : string.Empty;
             var commandIndex = parameter.Length >= 2 ? Int32.Parse(parameter[1]) : 0;
-            var continue_from_ci = parameter.Length >= 3 ? Boolean.Parse(parameter[2]) : false;
+            var continueFromCommandIndex = parameter.Length >= 3 ? Boolean.Parse(parameter[2]) : false;
             Globals.isStartedFromAPI = true;
 
             SingleInstanceRecordWindow window = null;
@@ -224,7 +219,7 @@ namespace Cef.MyRecorder
                 vm = window.DataContext as SingleInstanceRecordViewModel;
             });
             vm.CurrentCommandIndex = (commandIndex == 0) ? 0 : commandIndex;
-            vm.ReplayRecordFromCurrentCommandIndex = continue_from_ci;
+            vm.ReplayRecordFromCurrentCommandIndex = continueFromCommandIndex;
 
             //render message string if editor is calling
             bool editorcall = false;
@@ -303,9 +298,9 @@ namespace Cef.MyRecorder
 
             // Load record from file
             var recordToLoad = default(Record);
-            string wd = ServiceLocator.ApplicationConfigurationService.GetSaveDirectory(true);
+            string saveDirectory = ServiceLocator.ApplicationConfigurationService.GetSaveDirectory(true);
             if (System.IO.Path.IsPathRooted(fileName) == false)
-                fileName = Path.Combine(wd, fileName);
+                fileName = Path.Combine(saveDirectory, fileName);
             recordToLoad = ViewModel.ViewModelExtensions.FromCompressedFile(fileName);
 
             if (recordToLoad != null && File.Exists(recordToLoad.Filepath))
@@ -345,10 +340,10 @@ namespace Cef.MyRecorder
             {
                 //wait up to 3 minutes for replay to be finished; the handler is attached before the
                 //replay starts, so the stop of a short replay is not missed
-                var SyncObject = new ManualResetEvent(false);
+                var replayStoppedSignal = new ManualResetEvent(false);
                 EventHandler replayStopped = (s, a) =>
                 {
-                    SyncObject.Set();
+                    replayStoppedSignal.Set();
                 };
                 Application.Current.Dispatcher.Invoke(() =>
                 {
@@ -360,11 +355,11 @@ namespace Cef.MyRecorder
                     vm.InitializeFromRecord(recordToLoad, true);
                 });
 
-                SyncObject.WaitOne(180000);
+                replayStoppedSignal.WaitOne(180000);
                 //ReplayStopped is raised on the UI thread: once the handler is removed there, the
                 //wait handle is no longer used
                 Application.Current.Dispatcher.Invoke(() => vm.ReplayStopped -= replayStopped);
-                SyncObject.Dispose();
+                replayStoppedSignal.Dispose();
             }
             else
             {
@@ -633,11 +628,11 @@ namespace Cef.MyRecorder
 
         private void PipeThread(object parameter)
         {
-            string fn = (string)parameter;
+            string listenerPipeName = (string)parameter;
             bool connected = false;
             try
             {
-                using (var stream = new NamedPipeServerStream(fn, PipeDirection.InOut, 8))
+                using (var stream = new NamedPipeServerStream(listenerPipeName, PipeDirection.InOut, 8))
                 {
                     // Wait for incoming connection
                     stream.WaitForConnection();
@@ -797,12 +792,12 @@ namespace Cef.MyRecorder
             finally
             {
                 if (connected) lock (_connectedBridgeCountLock) ConnectedBridgeCount--;
-                RemovePipeReference(fn);
+                RemovePipeReference(listenerPipeName);
             }
         }
         #endregion
 
-        #region Proprties
+        #region Properties
         public SingleInstanceRecordWindow RunningWindow { get; private set; }
 
         public Dictionary<string, string> Variables { get; private set; }
@@ -823,7 +818,7 @@ namespace Cef.MyRecorder
                             var vm = window.DataContext as SingleInstanceRecordViewModel;
                             if (vm != null)
                             {
-                                vm.ComBridgeConnected = _connectedBridgeCount > 0 ? true : false;
+                                vm.ComBridgeConnected = _connectedBridgeCount > 0;
                                 Globals.gComBridgeConnected = vm.ComBridgeConnected;
                             }
                         }
@@ -843,7 +838,7 @@ namespace Cef.MyRecorder
         public bool IsDisposed { get; private set; }
         #endregion
 
-        #region Methodes Public
+        #region Methods Public
         /// <summary>
         /// Disposes this instance and ensures that the <see cref="M:Dispose"/> method
         /// is called.

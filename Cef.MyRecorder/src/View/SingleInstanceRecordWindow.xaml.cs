@@ -1,17 +1,11 @@
-using CefSharp.Wpf;
-using Cef.MyRecorder.Control;
 using Cef.MyRecorder.Service;
 using Cef.MyRecorder.ViewModel;
-using GalaSoft.MvvmLight.Messaging;
 using MahApps.Metro.Controls;
 using System;
 using System.IO;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using System.IO.Compression;
-using System.Windows.Media.Animation;
-using CefSharp;
 
 namespace Cef.MyRecorder.View
 {
@@ -22,8 +16,7 @@ namespace Cef.MyRecorder.View
     {
         private double? lastExpanderWidth;
         private BrowserTabKeyboardEventArgs _showHideShortcut;
-        private SingleInstanceRecordViewModel vm;
-        private bool _firstRun = false;
+        private bool _desktopViewEnabled = false;
         private bool _paneHiddenForReplay;
 
         public SingleInstanceRecordWindow()
@@ -193,7 +186,7 @@ namespace Cef.MyRecorder.View
             }
         }
 
-        private void DoubleAnimation_Completed(object sender, EventArgs e)
+        private void ErrorAnimation_Completed(object sender, EventArgs e)
         {
             SingleInstanceRecordViewModel recordViewModel = this.DataContext as SingleInstanceRecordViewModel;
             recordViewModel.IsReplayOnError = false;
@@ -245,9 +238,9 @@ namespace Cef.MyRecorder.View
 
         private void EnableDesktopView()
         {
-            // _firstRun is set at the end and never cleared here, so the switch to the
+            // _desktopViewEnabled is set at the end and never cleared here, so the switch to the
             // command-only view happens once per window.
-            if (!_firstRun)
+            if (!_desktopViewEnabled)
             {
                 // The command pane's screen position is read before the browser and splitter
                 // collapse, because that layout change moves the pane. Setting Left to this point
@@ -263,7 +256,7 @@ namespace Cef.MyRecorder.View
                 {
                     this.Left = targetLocation.X;
                 }
-                _firstRun = true;
+                _desktopViewEnabled = true;
             }
         }
 
