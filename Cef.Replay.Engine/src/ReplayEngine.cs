@@ -95,11 +95,6 @@ namespace Cef.Replay.Engine
 
             if (command is WaitCommand)
             {
-                // delay is computed but the wait below uses the command's own Delay value, not
-                // this one.
-                var delay = Math.Max((command as WaitCommand).Delay, 1);
-                if (delay < 100)
-                    delay = 1;
                 Task.Delay((command as WaitCommand).Delay).Wait();
                 // Later commands are spaced by PlayInterval plus one millisecond, so an interval
                 // of 0 still gives 1 ms.
