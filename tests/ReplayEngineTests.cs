@@ -118,6 +118,18 @@ public sealed class ReplayEngineTests : IDisposable
         Assert.Equal(new[] { "act:0", "act:1", "act:2", "act:3" }, _engine.Entries("act:"));
     }
 
+    // A slow CommandPlayed handler (the recorder updates its view there) does not let the timer
+    // play the same command again.
+    [Fact]
+    public void SlowCommandPlayedHandler_PlaysEachCommandOnce()
+    {
+        _engine.CommandPlayed += (s, e) => { if (e.Command == _record.Commands[0]) Thread.Sleep(1200); };
+        _engine.Start();
+        _engine.WaitStopped();
+
+        Assert.Equal("0,1,2,3", _engine.Played);
+    }
+
     // With nothing at the play index (an empty record, or a shorter record set while paused) the
     // replay stops instead of staying in play.
     [Fact]

@@ -96,14 +96,10 @@ namespace Cef.Replay.Engine
             if (command is WaitCommand)
             {
                 Task.Delay((command as WaitCommand).Delay).Wait();
-                // Later commands are spaced by PlayInterval plus one millisecond, so an interval
-                // of 0 still gives 1 ms.
-                if (_playTimer != null) _playTimer.Interval = 1 + PlayInterval;
             }
             else
             {
                 PlayCommand(command);
-                if (_playTimer != null) _playTimer.Interval = 1 + PlayInterval;
             }
 
             RaiseCommandPlayed(command);
@@ -125,6 +121,10 @@ namespace Cef.Replay.Engine
 
             if (IsPlaying && _playTimer != null && nextCommand != null)
             {
+                // Later commands are spaced by PlayInterval plus one millisecond, so an interval
+                // of 0 still gives 1 ms. The interval is set only here: setting it re-arms the
+                // timer, which would tick again while the command and its events still run.
+                _playTimer.Interval = 1 + PlayInterval;
                 _playTimer.Enabled = true;
             }
 
