@@ -6,7 +6,7 @@ using Microsoft.Win32;
 namespace Cef.MyRecorder.Pipe.ComHelper
 {
     /// <summary>
-    /// Helper allowing to use Cef.MyRecorder  named pipe API from COM client writen in VBScript, Powershell, VB6, etc.
+    /// Helper allowing to use Cef.MyRecorder named pipe API from COM client written in VBScript, Powershell, VB6, etc.
     /// </summary>
     [ProgId("seeshell.browser")]
     [ClassInterface(ClassInterfaceType.AutoDual)]
